@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// A part that adds no bytes.
+/// </summary>
+internal sealed class EmptyFormEntry : ITextEncoder
+{
+    public EmptyFormEntry()
+    {
+    }
+
+    /// <summary>
+    /// Returns null, which makes the AddRange call in MultipartBuilder.ReadData throw if this entry
+    /// is added there.
+    /// </summary>
+    byte[] ITextEncoder.ToAsciiBytes( string boundary )
+    {
+        return null;
+    }
+}

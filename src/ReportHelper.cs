@@ -1,0 +1,57 @@
+using System.Collections.Specialized;
+
+using TalneVel;
+
+sealed internal partial class ReportHelper
+{
+	internal struct ReportPayload
+	{
+		public int code;
+		public string title;
+		public string details;
+	}
+
+	/// <summary>
+	/// These helpers test report codes against fixed sets.
+	/// </summary>
+	internal static bool IsCodeFour(int code)
+	{
+		return code == 4;
+	}
+
+	internal static bool IsCodeEightOrTwelve(int code)
+	{
+		return code == 12 || code == 8;
+	}
+
+	internal static bool IsCodeElevenSixteenOrNineteen(int code)
+	{
+		return code == 11 || code == 19 || code == 16;
+	}
+
+	/// <summary>
+	/// Matches exactly 13, 17 and 18.
+	/// </summary>
+	internal static bool IsCodeThirteenToEighteen(int code)
+	{
+		return code == 17 || code == 18 || code == 13;
+	}
+
+	/// <summary>
+	/// The payload is serialised to JSON in one form field, sent with the pending login id and
+	/// POSTed to ClientErrorUrl. No result is awaited.
+	/// </summary>
+	internal static void SendReport(ReportCode code, string title, string details)
+	{
+		ReportPayload adobj = new ReportPayload();
+		adobj.details = details;
+		adobj.code = (int)code;
+		adobj.title = title;
+
+		NameValueCollection d = new NameValueCollection();
+		d[StringTable.Get(-660581876)] = LitJson.JsonMapper.ToJson(adobj);
+		d[StringTable.Get(-660584171)] = AdManager.PendingLoginId;
+		
+		AdSession.Create(AdConfig.ClientErrorUrl, AdSession.AdFormat2.POST, null, d, null).Start();
+	}
+}

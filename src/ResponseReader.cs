@@ -1,0 +1,79 @@
+using System;
+using System.Net;
+using System.Text;
+
+using UnityEngine;
+
+using LitJson;
+using Pngcs;
+
+internal sealed class ResponseReader
+{
+    public ResponseReader()
+    {
+    }
+
+    /// <summary>
+    /// The text is decoded with the encoding named by the record's label. A null record or null
+    /// bytes give an empty string.
+    /// </summary>
+    internal static string DecodeText( IStoredRecord response )
+    {
+        if( response != null && response.GetBytes() != null )
+        {
+            Encoding enc = UrlHelper.GetEncoding( response.GetLabel() );
+            return enc.GetString( response.GetBytes() );
+        }
+        return string.Empty;
+    }
+
+    internal static string ReadHeaderText( WebHeaderCollection header )
+    {
+        if( header != null && header["Content-Type"] != null )
+        {
+            return header["Content-Type"];
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Throws FormatException if the header is not numeric.
+    /// </summary>
+    internal static int ReadHeaderInt( WebHeaderCollection header )
+    {
+        if( header != null && header["Content-Length"] != null )
+        {
+            return int.Parse( header["Content-Length"] );
+        }
+        return 0;
+    }
+
+    internal static string ReadHeaderValue( WebHeaderCollection header )
+    {
+        if( header != null && header["Set-Cookie"] != null )
+        {
+            return header["Set-Cookie"];
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Reads the value as hexadecimal, so "1A" gives 26 and "10" gives 16. Null or bad input gives
+    /// 0.
+    /// </summary>
+    internal static int ParseIntOrZero( string length )
+    {
+        if( length == null )
+            return 0;
+        int l;
+        try
+        {
+            l = int.Parse( length, System.Globalization.NumberStyles.HexNumber );
+        }
+        catch
+        {
+            l = 0;
+        }
+        return l;
+    }
+}

@@ -1,0 +1,30 @@
+using System.Text;
+
+using UnityEngine;
+
+using LitJson;
+using Pngcs;
+
+
+/// <summary>
+/// A plain text form field.
+/// </summary>
+internal sealed class TextFormEntry : ITextEncoder
+{
+    private Encoding encoding;
+    private string name;
+    private string value;
+
+    internal TextFormEntry( Encoding enc, string name, string value )
+    {
+        this.encoding = enc;
+        this.name = name;
+        this.value = value;
+    }
+
+    byte[] ITextEncoder.ToAsciiBytes( string boundary )
+    {
+        // Encodes with the given encoding, despite the interface method's name.
+        return this.encoding.GetBytes( UrlHelper.BuildPartHeader( name, value, boundary ) );
+    }
+}

@@ -1,0 +1,192 @@
+using UnityEngine;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using TalneVel;
+
+// WWW-based version of the request job
+sealed internal class WwwRequestJob: ChannelBase
+{	
+	private WWW www;
+	private string prefetchHost;
+	private AdSession.AdFormat2 prefetchMode;
+	private NameValueCollection dataCollection;
+	private NameValueCollection headerCollection;
+	private HttpResponse resCache = null;
+	private bool isErrorException = false;
+
+	
+	public WwwRequestJob(bool flag): base(flag)
+	{
+	}
+	
+	#region ChannelBase
+	/// <summary>
+	/// The response is built once, on the first call after completion, and then served from the
+	/// cache.
+	/// </summary>
+	public override HttpResponse CurrentResponse()
+	{
+		if (this.IsDone() && resCache == null)
+		{
+			this.resCache = GetHttpResponse();
+		}
+		return resCache;
+	}
+	
+	/// <summary>
+	/// False before Start, because www is still null.
+	/// </summary>
+	public override bool IsDone()
+	{
+		return this.www != null && www.isDone;
+	}
+
+	/// <summary>
+	/// State comes from www, so both setters are intentionally empty.
+	/// </summary>
+	protected override void SetResponseSent(bool isDone)
+	{
+		// nothing
+	}
+
+	public override bool HasError()
+	{
+		bool result = this.www != null && www.error != null && www.error != string.Empty;
+		
+		// The error is logged once per error spell. The latch clears when the error goes away, so
+		// a later error logs again.
+		if (result && !this.isErrorException)
+		{
+			Logger.LogError(this.www.error);
+			this.isErrorException = true;
+		}
+		else if (!result)
+		{
+			this.isErrorException = false;
+		}
+		
+		return result;
+	}
+
+	protected override void SetDoneFlag(bool isError)
+	{
+		// nothing
+	}
+
+	public override void Start(string host, AdSession.AdFormat2 prefetchMode, NameValueCollection dataCollection, NameValueCollection headerCollection)
+	{
+		this.prefetchHost = host;
+		this.prefetchMode = prefetchMode;
+		this.dataCollection = dataCollection;
+		this.headerCollection = headerCollection;
+
+		if (prefetchMode == AdSession.AdFormat2.GET)
+		{
+			// WWW takes headers as a Hashtable, so the collection is copied key by key.
+			if (headerCollection != null && headerCollection.Count > 0)
+			{
+				Hashtable headers = new Hashtable();
+				string[] keys = headerCollection.AllKeys;
+				foreach (string key in keys)
+				{
+					headers[key] = headerCollection[key];
+				}
+				
+				this.www = new WWW(host, null, headers);
+			}
+			else
+			{
+				this.www = new WWW(host);
+			}
+		}
+		else
+		{
+			WWWForm wf = new WWWForm();
+			if (dataCollection != null)
+			{
+				foreach (string key in dataCollection)
+				{
+					wf.AddField(key, dataCollection[key]);
+				}
+			}
+			
+			if (headerCollection != null && headerCollection.Count > 0)
+			{
+				// The form's own headers are kept. User headers with the same key overwrite them.
+				Hashtable headers = wf.headers;
+				byte[] data = wf.data;
+				
+				string[] keys = headerCollection.AllKeys;
+				foreach (string key in keys)
+				{
+					headers[key] = headerCollection[key];
+				}
+				
+				this.www = new WWW(host, data, headers);
+			}
+			else
+			{
+				this.www = new WWW(host, wf);
+			}
+		}
+	}
+	
+	/// <summary>
+	/// Cancel restarts with the stored arguments and replaces www with a new request.
+	/// </summary>
+	public override  void Cancel()
+	{
+		this.Start(this.prefetchHost, this.prefetchMode, this.dataCollection, this.headerCollection);
+	}
+
+
+	private HttpResponse GetHttpResponse()
+	{
+		HttpResponse resCache = new HttpResponse();
+		
+		resCache.RedirectUri(new System.Uri (this.prefetchHost));
+		
+		try
+		{
+			if (www.error != null)
+			{
+				Logger.LogError(www.error);
+				// 666 is this job's failure marker, not a status a server returned.
+				resCache.StatusCode(666);
+			}
+			else
+			{
+				resCache.Headers(new System.Net.WebHeaderCollection());
+				
+				// Headers are copied before the body, because the content type is read from them.
+				foreach (System.Collections.Generic.KeyValuePair<string,string> pair in www.responseHeaders)
+				{
+					((System.Collections.Specialized.NameValueCollection)((RequestBase)resCache).Headers()).Add(pair.Key, pair.Value);
+				}
+				
+			{
+				UploadPart http_content = new UploadPart();
+				http_content.WriteData(www.bytes);
+				http_content.WriteLength((long)www.size);
+				http_content.WriteContentType(ResponseReader.ReadHeaderText(((RequestBase)resCache).Headers()));
+				
+				resCache.Body(http_content);
+				
+				// Any transfer without a www error is reported as 200.
+				resCache.StatusCode(200);
+			}
+			}
+		}
+		catch (System.Exception e)
+		{
+			Logger.LogError(StringTable.Get(-660581470) + e.Message);
+
+			resCache.StatusCode(666);
+		}
+		
+		return resCache;
+	}
+	#endregion ChannelBase
+}
