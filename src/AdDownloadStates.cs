@@ -40,6 +40,102 @@ internal sealed class LoginRequest : AdSpaceStatus
 		cipher.GenerateIV();
 		cipher.GenerateKey();
 	}
+
+	internal LoginResult GetResult() {
+		return result;
+	}
+
+	/// <summary>
+	/// Forgets the last result and its cool-off, so that a retry starts at once.
+	/// </summary>
+	internal void Reset() {
+		result = LoginResult.READY;
+		lastAttempt = -AdConfig.MaxPixelHeight;
+	}
+
+	/// <summary>
+	/// The user-matching addresses of the last login; never null.
+	/// </summary>
+	internal string[] GetUserMatching() {
+		return payloads;
+	}
+
+	/// <summary>
+	/// True while the last failed attempt is less than one cool-off period ago.
+	/// </summary>
+	internal bool IsCoolingOff(float time) {
+		return time - lastAttempt < AdConfig.MaxPixelHeight;
+	}
+
+	/// <summary>
+	/// A new attempt starts from READY; the cool-off of a failed one stays in force.
+	/// </summary>
+	internal override void Attach(AdSpaceStatus state) {
+		isAttached = true;
+		started = false;
+		result = LoginResult.READY;
+	}
+
+	internal override void Detach(AdSpaceStatus state) {
+		isAttached = false;
+	}
+
+	/// <summary>
+	/// Posts the login once the cool-off is over.
+	/// </summary>
+	internal override void Tick(float updateTime) {
+		elapsed = progress;
+		progress = updateTime;
+
+		if(!started && !IsCoolingOff(updateTime)) {
+			started = true;
+			result = LoginResult.STARTED;
+
+			LitJson.JsonData login = new LitJson.JsonData();
+			login["gameId"] = AdManager.GameIdValue;
+			login["gameKey"] = AdManager.GameKeyValue;
+			login["testMode"] = AdManager.TestMode;
+			login["platform"] = (int)PlatformHelper.GetPlatformKind();
+			login["deviceId"] = Utility.ByteArrayToHexString(PlatformHelper.GetInstance().GetUnityIdentifier());
+			login["key"] = Convert.ToBase64String(cipher.Key);
+			login["iv"] = Convert.ToBase64String(cipher.IV);
+
+			System.Collections.Specialized.NameValueCollection form = new System.Collections.Specialized.NameValueCollection();
+			form[StringTable.Get(-660581876)] = login.ToJson();
+			Logger.LogInfo(stateName + " -> " + AdConfig.PendingMessage, AdManager.VerboseMode.VERBOSE_LEVEL_3);
+			AdSession.Create(AdConfig.PendingMessage, AdSession.AdFormat2.POST, new AdRequestCallback(OnLogin), form, null).Start();
+		}
+	}
+
+	/// <summary>
+	/// The reply's data is the session settings, encrypted with this request's key and IV.
+	/// </summary>
+	private void OnLogin(AdSession session) {
+		if(!isAttached) {
+			return;
+		}
+		HttpResponse response = session.GetResponse();
+		try {
+			if(!session.HasFailed() && response != null && response.StatusCode() == 200) {
+				LoginResponse reply = LitJson.JsonMapper.ToObject<LoginResponse>(ResponseReader.DecodeText(((RequestBase)response).Body()));
+				if((ReportCode)reply.errorCode == ReportCode.NETWORK_OK) {
+					byte[] data = Convert.FromBase64String(reply.data);
+					string json = System.Text.Encoding.UTF8.GetString(cipher.CreateDecryptor().TransformFinalBlock(data, 0, data.Length));
+					LoginResponseData settings = LitJson.JsonMapper.ToObject<LoginResponseData>(json);
+					AdConfig.ApplyLoginResponse(settings);
+					AdManager.SetPendingLoginId(settings.sessionID);
+					payloads = reply.userMatching == null ? new string[]{} : reply.userMatching;
+					result = LoginResult.SUCCESS;
+					return;
+				}
+				Logger.LogWarning("Login-Error: " + reply.errorMessage + " (" + reply.errorCode + ")");
+			}
+		} catch(Exception e) {
+			Logger.LogError("Login-Error: " + e.Message);
+		}
+		result = LoginResult.ERROR;
+		lastAttempt = progress;
+	}
 }
 
 internal abstract class AdSpaceStatus
@@ -56,6 +152,14 @@ internal abstract class AdSpaceStatus
 
 	internal AdSpaceStatus(string stateName) {
 	    name = stateName;
+	}
+
+	internal string GetName() {
+		return name;
+	}
+
+	internal bool IsReadyToLeave() {
+		return canRun;
 	}
 
 	/// <summary>
@@ -96,6 +200,57 @@ internal sealed partial class LoggedOutState : AdSpaceStatus
 
 	internal LoggedOutState(string name) : base(name) {
 	}
+
+	internal enum IdleMode {
+		NONE,
+		IDLE,
+		PINGING
+	}
+
+	internal override void Attach(AdSpaceStatus state) {
+		isAttached = true;
+		idleMode = IdleMode.NONE;
+	}
+
+	internal override void Detach(AdSpaceStatus state) {
+		isAttached = false;
+	}
+
+	/// <summary>
+	/// Counts the seconds without user input into AdManager.ContactsThisCycle, and pings the
+	/// session every AdConfig.SessionPingInterval seconds.
+	/// </summary>
+	internal override void Tick(float updateTime) {
+		if(idleMode == IdleMode.NONE) {
+			idleMode = IdleMode.IDLE;
+			progress = updateTime;
+			elapsed = updateTime;
+		}
+		AdManager.ContactsThisCycle = Utility.HasUserInput() ? 0 : AdManager.ContactsThisCycle + updateTime - progress;
+		progress = updateTime;
+
+		if(idleMode == IdleMode.IDLE && updateTime - elapsed >= AdConfig.SessionPingInterval) {
+			idleMode = IdleMode.PINGING;
+			elapsed = updateTime;
+			System.Collections.Specialized.NameValueCollection form = new System.Collections.Specialized.NameValueCollection();
+			form[StringTable.Get(-660584171)] = AdManager.GetPendingLoginId();
+			AdSession.Create(AdConfig.PingUrl, AdSession.AdFormat2.POST, new AdRequestCallback(OnPing), form, null).Start();
+		}
+	}
+
+	/// <summary>
+	/// Code 4 means the session is gone: log in again.
+	/// </summary>
+	private void OnPing(AdSession session) {
+		idleMode = isAttached ? IdleMode.IDLE : IdleMode.NONE;
+		HttpResponse response = session.GetResponse();
+		if(isAttached && !session.HasFailed() && response != null && response.StatusCode() == 200) {
+			PingResponse reply = LitJson.JsonMapper.ToObject<PingResponse>(ResponseReader.DecodeText(((RequestBase)response).Body()));
+			if(ReportHelper.IsCodeFour(reply.errorCode)) {
+				AdManager.RetryLogin();
+			}
+		}
+	}
 }
 
 internal sealed class LoggedInState : AdSpaceStatus
@@ -111,9 +266,53 @@ internal sealed class LoggedInState : AdSpaceStatus
 
 			this.payloads = payloads;
 		}
+
+	/// <summary>
+	/// True when every user-matching address went out.
+	/// </summary>
+	internal bool IsDone() {
+		return index >= payloads.Length;
+	}
+
+	internal override void Attach(AdSpaceStatus state) {
+		isAttached = true;
+	}
+
+	internal override void Detach(AdSpaceStatus state) {
+		isAttached = false;
+	}
+
+	/// <summary>
+	/// Sends one address at a time; a failed one is sent again retryDelay seconds later.
+	/// </summary>
+	internal override void Tick(float updateTime) {
+		if(!sending && !IsDone() && updateTime >= timer) {
+			sending = true;
+			AdSession.Create(payloads[index], AdSession.AdFormat2.GET, new AdRequestCallback(OnSent), null, null).Start();
+		}
+	}
+
+	private void OnSent(AdSession session) {
+		sending = false;
+		HttpResponse response = session.GetResponse();
+		if(!session.HasFailed() && response != null && response.StatusCode() == 200) {
+			index++;
+		} else {
+			timer = AdManager.TimeNow + retryDelay;
+		}
+	}
 }
 
 internal sealed partial class RequestState : AdSpaceStatus {
+
+	internal enum RequestResult {
+		NONE,
+		DOWNLOADING,
+		COMPLETED,
+		PLAY_MOVIE,
+		READY,
+		ERROR
+	}
 
 	internal RequestResult State() {
 		return state;
@@ -279,15 +478,15 @@ internal sealed partial class RequestState : AdSpaceStatus {
 						audioSource = space.SpaceObject.AddComponent<AudioSource>();
 					}
 					if(content.Kind == AdContent.ImageFormat.VIDEO_STREAM) {
-						space.SetupContent(content, audioSource, false);
+						space.ApplyContent(content, audioSource, false);
 					} else if(content.Kind == AdContent.ImageFormat.VIDEO_STREAM_THUMB) {
-						space.SetupContent(content, audioSource, true);
+						space.ApplyContent(content, audioSource, true);
 					}
 					
 				} else if( content.Kind == AdContent.ImageFormat.IMAGE ||
 					content.Kind == AdContent.ImageFormat.IMAGE_TEXT ||
 					content.Kind == AdContent.ImageFormat.FRAMES) {
-					space.SetupContent(content, (AudioSource)null, false);
+					space.ApplyContent(content, (AudioSource)null, false);
 				}
 			}
 			Logger.LogInfo("Video downloaded!", AdManager.VerboseMode.VERBOSE_LEVEL_3);
@@ -298,6 +497,15 @@ internal sealed partial class RequestState : AdSpaceStatus {
 
 internal sealed partial class ContactState : AdSpaceStatus
 {
+	internal enum ContactResult
+	{
+		NONE,
+		PROCESSING,
+		FINISHED,
+		ERROR_ON_SERVER,
+		ERROR_ON_CONTENT
+	}
+
 	private AdContentRequest request;
 	private ContactResult phase = ContactResult.NONE;
 	private float progress = 0;

@@ -23,6 +23,15 @@ internal sealed partial class AdSession
     protected bool IsDone = false;
     protected bool IsFailed = false;
 
+    /// <summary>
+    /// The request method. POST comes first, so a default value sends the form.
+    /// </summary>
+    internal enum AdFormat2
+    {
+        POST,
+        GET
+    }
+
     private AdSession()
     {
 
@@ -103,7 +112,7 @@ internal sealed partial class AdSession
         if( Handler.IsDone() == false )
             return;
         // If the handler reports success, the session finishes and the callback runs exactly once.
-        if( Handler.__n08c6720901dedb49fa4f3ab1() == false )
+        if( Handler.HasError() == false )
         {
             IsDone = true;
             Response = Handler.CurrentResponse();

@@ -11,7 +11,7 @@ internal abstract class ChannelBase
    public abstract HttpResponse CurrentResponse();
    public abstract bool IsDone();
    protected abstract void SetResponseSent(bool value);
-   public abstract bool IsResponseSent();
+   public abstract bool HasError();
    protected abstract void SetDoneFlag(bool value);
    public abstract void Start(string url, AdSession.AdFormat2 format, NameValueCollection query, NameValueCollection headers);
    public abstract void Cancel();

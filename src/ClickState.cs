@@ -94,7 +94,7 @@ internal sealed partial class ClickState : AdSpaceStatus
                     // Visible and not waiting starts a pending contact. Visible and waiting
                     // updates it. Hidden while waiting releases it. Otherwise only the timeout is
                     // checked.
-                    if (space.CheckVisibility(true))
+                    if (space.CanShowContent(true))
                     {
                         if (!space.IsWaiting())
                         {
@@ -473,7 +473,7 @@ internal sealed partial class ClickState : AdSpaceStatus
                 }
 
                 space.ReleaseContent(progress, false);
-                space.CloseContact(progress, false);
+                space.CommitContact(progress, false);
 
             }
 
@@ -514,6 +514,12 @@ internal sealed partial class ClickState : AdSpaceStatus
     }
 
     #endregion
+
+    internal enum ContactPhase
+    {
+        NONE,
+        UPDATING
+    }
 
     #region variables
     private static float[] leadDelays = new float[] {

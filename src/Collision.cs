@@ -181,19 +181,19 @@ internal sealed class Polygon
 				List<Vector2> points = new List<Vector2>();
 				for( int j = 0; j < current.Vertices.Length; j++ )
 				{
-					seg.start = current.Vertices[j];
-					seg.end = current.Vertices[(j+1)%current.Vertices.Length];
+					seg.PointA = current.Vertices[j];
+					seg.PointB = current.Vertices[(j+1)%current.Vertices.Length];
 					
-					EdgeClip clipResult = seg.clip( region, (EdgeNumber)(1 << i) );
+					ClipResult clipResult = seg.Clip( region, (ClipEdges)(1 << i) );
 					
-					if( clipResult == EdgeClip.Outside || clipResult == EdgeClip.Cross )
+					if( clipResult == ClipResult.None || clipResult == ClipResult.ClippedEnd )
 					{
-						points.Add( seg.end );
+						points.Add( seg.PointB );
 					}
-					else if( clipResult == EdgeClip.Inside )
+					else if( clipResult == ClipResult.ClippedStart )
 					{
-						points.Add( seg.start );
-						points.Add( seg.end );
+						points.Add( seg.PointA );
+						points.Add( seg.PointB );
 					}
 				}
 				current.Vertices = points.ToArray();
@@ -876,6 +876,18 @@ internal sealed partial class GifDecoder : IContentSink
 		public ushort delayTime;
         public byte transparentIndex;
         
+        // Packed fields: 3 reserved bits, 3 bits of disposal method, user input flag, transparent
+        // color flag.
+        public bool hasTransparentIndex()
+        {
+            return (packedFields & 1) != 0;
+        }
+
+        public DisposalMethod getDisposalMethod()
+        {
+            return (DisposalMethod)((packedFields >> 2) & 7);
+        }
+
         public GifGraphicControlExtension( Stream stream )
         {
             blockSize = (byte)stream.ReadByte();

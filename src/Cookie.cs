@@ -4,7 +4,6 @@ using System.Net;
 using UnityEngine;
 
 using LitJson;
-using Pngcs;
 
 /// <summary>
 /// One cookie: name, value, domain and expiry. Domain and expiry stay unset unless a setter is

@@ -21,7 +21,7 @@ internal sealed class CookieStore
 
             if( cookies != null )
             {
-                req.__n73553dd2d7b202e830073e1c().Add( "Cookie", UrlHelper.JoinHeaders( cookies ) );
+                req.Headers().Add( "Cookie", UrlHelper.JoinHeaders( cookies ) );
             }
         }
     }
@@ -42,7 +42,7 @@ internal sealed class CookieStore
                 jars.Add( key.Host, cookies );
             }
             // Each Set-Cookie header line is parsed on its own into this host's jar.
-            string[] header = response.__n73553dd2d7b202e830073e1c().GetValues( "SET-COOKIE" );
+            string[] header = response.Headers().GetValues( "SET-COOKIE" );
             if( header != null )
             {
                 foreach( string setCookie in header )

@@ -153,7 +153,7 @@ sealed internal class HttpRequestJob: ChannelBase
         {
             var network_policy_result = PrefetchSocketPolicy.CheckHostPolicyWithRetry(
                 this.http.Request().Uri().GetLeftPart(UriPartial.Authority), 3);
-            if (network_policy_result == PrefetchSocketPolicy.PrefetchResult.SOCKET_POLICY_API_DENY)
+            if (network_policy_result == PrefetchSocketPolicy.PrefetchResult.FAIL)
             {
                 Logger.Enqueue(new Logger.LogMessage(StringTable.Get(-660581727) + this.http.Request().Uri().Host, Logger.MessageKind.ERROR, AdManager.VerboseMode.VERBOSE_LEVEL_3));
                 this.SetDoneFlag(true);

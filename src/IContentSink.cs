@@ -6,7 +6,10 @@ using UnityEngine;
 /// </summary>
 internal interface IContentSink
 {
-	int GetSize();
+	int Width { get; }
+	int Height { get; }
+	bool HasMore { get; }
+	string Error { get; }
 	bool SaveStream(Stream stream);
 	int Save(Texture2D texture);
 }

@@ -70,6 +70,13 @@ internal sealed partial class Logger
 		}
 	}
 
+	public enum MessageKind
+	{
+		INFO,
+		WARNING,
+		ERROR
+	}
+
 	public sealed class LogMessage
 	{
 		public MessageKind kind;

@@ -5,7 +5,6 @@ using System.Text;
 using UnityEngine;
 
 using LitJson;
-using Pngcs;
 
 /// <summary>
 /// Builds a multipart/form-data body from its entries. The IStoredRecord setters do nothing, so the
@@ -57,7 +56,7 @@ internal sealed class MultipartBuilder : IStoredRecord
     {
     }
 
-    bool IStoredRecord.__n11a74f375fafffca947db834()
+    bool IStoredRecord.GetFlag()
     {
         return this.ReadIsFile();
     }

@@ -15,7 +15,7 @@ internal sealed class PageNavigator
 	{
 		if (current != null)
 		{
-			current.Exit(null);
+			current.Detach(null);
 		}
 		current = null;
 		pending = null;
@@ -57,10 +57,10 @@ internal sealed class PageNavigator
 			{
 				if (current.IsReadyToLeave())
 				{
-					current.Exit(pending);
+					current.Detach(pending);
 					previous = current;
 					current = pending;
-					current.Enter(previous);
+					current.Attach(previous);
 				}
 			}
 			else
@@ -69,14 +69,14 @@ internal sealed class PageNavigator
 				// predecessor.
 				previous = current;
 				current = pending;
-				current.Enter(null);
+				current.Attach(null);
 			}
 			pending = null;
 		}
 
 		if (current != null)
 		{
-			current.Update(deltaTime);
+			current.Tick(deltaTime);
 		}
 	}
 }

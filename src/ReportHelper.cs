@@ -4,6 +4,17 @@ using TalneVel;
 
 sealed internal partial class ReportHelper
 {
+	/// <summary>
+	/// The codes the SDK tells apart by name; the IsCode* tests below group the others.
+	/// </summary>
+	internal enum ReportCode
+	{
+		NETWORK_OK = 0,
+		NO_AD_AVAILABLE = 1,
+		CAMPAIGN_LIMITS_REACHED = 11,
+		NONE_CONTACT = 19
+	}
+
 	internal struct ReportPayload
 	{
 		public int code;

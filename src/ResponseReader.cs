@@ -5,7 +5,6 @@ using System.Text;
 using UnityEngine;
 
 using LitJson;
-using Pngcs;
 
 internal sealed class ResponseReader
 {

@@ -3,6 +3,31 @@ using UnityEngine;
 #region Publics
 #endregion
 
+/// <summary>
+/// Which ends of a segment a clip moved; Outside when nothing of it is inside.
+/// </summary>
+[System.Flags]
+internal enum ClipResult
+{
+    None = 0,
+    ClippedStart = 1,
+    ClippedEnd = 2,
+    Outside = 4
+}
+
+/// <summary>
+/// The edges of a Bounds2D to clip against, with the values of its outcode flags.
+/// </summary>
+[System.Flags]
+internal enum ClipEdges
+{
+    left = 1,
+    right = 2,
+    bottom = 4,
+    top = 8,
+    all = 15
+}
+
 #region Internals
 
 internal sealed class ScreenSegment

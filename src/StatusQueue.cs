@@ -56,5 +56,24 @@ internal sealed partial class StatusQueue
       public StatusEntry()
       {
       }
+
+      internal void SetCode(int value)
+      {
+         code = value;
+      }
+
+      internal void SetReason(string value)
+      {
+         reason = value;
+      }
+
+      /// <summary>
+      /// Records a hop of a redirect chain: its status and the location it pointed to.
+      /// </summary>
+      internal void Set(int code, string location)
+      {
+         this.code = code;
+         this.reason = location;
+      }
    }
 }

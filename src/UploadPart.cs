@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using LitJson;
-using Pngcs;
 
 /// <summary>
 /// A concrete upload part with no extra behaviour.

@@ -3,7 +3,6 @@ using System.Text;
 using UnityEngine;
 
 using LitJson;
-using Pngcs;
 
 /// <summary>
 /// A stored upload part. The IStoredRecord methods map onto it this way: timestamp is the length,
@@ -66,7 +65,7 @@ internal abstract class UploadPartBase : IStoredRecord
     }
 
 
-    bool IStoredRecord.__n11a74f375fafffca947db834()
+    bool IStoredRecord.GetFlag()
     {
         return this.ReadIsFile();
     }

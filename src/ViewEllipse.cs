@@ -92,10 +92,10 @@ internal sealed class ViewEllipse
 
         // Move the result from unit to viewport scale
         Conic2D substantiation = new Conic2D();
-        substantiation.ho( D, Dc, De );
+        substantiation.TryFit( D, Dc, De );
         // Moves the conic center from the centered unit range to the 0..1 viewport range; for
         // example, a center at (0,0) becomes (0.5,0.5).
-        substantiation.hl += 0.5f * Vector2.one;
+        substantiation.Center += 0.5f * Vector2.one;
         return substantiation;
     }
 

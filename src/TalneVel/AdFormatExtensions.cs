@@ -17,9 +17,8 @@ namespace TalneVel
 		/// <returns><c>true</c> if it is a video format, <c>false</c> otherwise.</returns>
 		public static bool IsVideo(this AdFormat format)
 		{ 
-			// Depends on declaration order: every video format must lie between these two members,
-			// and one added outside them is not counted as video.
-			return (format >= AdFormat.VIDEO_INSTREAM_COMPLETE_SKIPPABLE) && (format <= AdFormat.VIDEO_TAKEOVER_COMPLETE_VIRTUALTOUR);
+			// This version of AdFormat declares no video format.
+			return false;
 		}
 
 		/// <summary>
@@ -29,9 +28,9 @@ namespace TalneVel
 		/// <returns><c>true</c> if is banner; otherwise, <c>false</c>.</returns>
 		public static bool IsBanner(this AdFormat format)
 		{
-			// Same order rule: banners must be declared from HORIZONTAL_BANNER to
-			// OPAQUE_HORIZONTAL_BANNER.
-			return (format >= AdFormat.HORIZONTAL_BANNER) && (format <= AdFormat.OPAQUE_HORIZONTAL_BANNER);
+			// Depends on declaration order: banners must be declared from BANNER_180x150 to
+			// BANNER_728x90.
+			return (format >= AdFormat.BANNER_180x150) && (format <= AdFormat.BANNER_728x90);
 		}
 
 		/// <summary>

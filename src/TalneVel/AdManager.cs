@@ -151,12 +151,12 @@ namespace TalneVel
         /// Shared login request object. It is reused on every attempt, and its cool-off state
         /// survives restarts unless RetryLogin resets it.
         /// </summary>
-        internal static LoginRequest LoginAttempt = new LoginRequest(StringTable.tu(-660583152));
+        internal static LoginRequest LoginAttempt = new LoginRequest(StringTable.Get(-660583152));
         /// <summary>
         /// Terminal login state. IsLogin treats reaching it as a finished login, and
         /// ShouldStartLogin allows a new login from it.
         /// </summary>
-        internal static LoggedOutState LoggedOutMarker = new LoggedOutState(StringTable.tu(-660583114));
+        internal static LoggedOutState LoggedOutMarker = new LoggedOutState(StringTable.Get(-660583114));
 
         internal static float ReservedDelay = 0;
         /// <summary>
@@ -522,7 +522,7 @@ namespace TalneVel
         public static bool IsLoginCoolOff()
         {
             // Delegates to the shared login request, using the current frame time.
-            return AdManager.LoginAttempt.aby(AdManager.TimeNow);
+            return AdManager.LoginAttempt.IsCoolingOff(AdManager.TimeNow);
         }
 
         /**
@@ -532,7 +532,7 @@ namespace TalneVel
         {
             // Resets the login request before restarting, so a new attempt is not blocked by the
             // previous result.
-            AdManager.LoginAttempt.fz(true);
+            AdManager.LoginAttempt.Reset();
             AdManager.Restart();
         }
 
@@ -573,7 +573,7 @@ namespace TalneVel
             AdManager.AdContentQueue.Flush(AdManager.TimeNow);
 
             Logger.Flush();
-            AdTracker.abr();
+            AdTracker.Update();
             AdScheduler.UpdateSessions(AdManager.TimeNow);
             // The machine must advance before its current state is read below, otherwise a pending
             // transition would be seen one frame late.
@@ -582,14 +582,14 @@ namespace TalneVel
             AdSpaceStatus loginCurrent = AdManager.LoginMachine.GetCurrent();
             if (loginCurrent == AdManager.LoginAttempt)
             {
-                LoginRequest.LoginResult res = AdManager.LoginAttempt.fz();
+                LoginRequest.LoginResult res = AdManager.LoginAttempt.GetResult();
                 if (res == LoginRequest.LoginResult.SUCCESS)
                 {
                     // A non-empty session value from the login leads to the logged-in state. An
                     // empty one skips straight to the terminal marker.
-                    if (AdManager.LoginAttempt.abw().Length > 0)
+                    if (AdManager.LoginAttempt.GetUserMatching().Length > 0)
                     {
-                        AdManager.LoginMachine.SetPending(new LoggedInState(AdManager.LoginAttempt.abw()));
+                        AdManager.LoginMachine.SetPending(new LoggedInState(AdManager.LoginAttempt.GetUserMatching()));
                     }
                     else
                     {
@@ -604,7 +604,7 @@ namespace TalneVel
                     AdManager.LoginMachine.Clear();
                 }
             }
-            else if (loginCurrent is LoggedInState && ((LoggedInState)loginCurrent).gp())
+            else if (loginCurrent is LoggedInState && ((LoggedInState)loginCurrent).IsDone())
             {
                 AdManager.LoginMachine.SetPending(AdManager.LoggedOutMarker);
             }
@@ -651,11 +651,11 @@ namespace TalneVel
                 }
 
                 string debugTitle = (CurrentDebugView == DebugView.AD_CONTENT_PERFORMANCE
-                    ? StringTable.tu(-660583093)
+                    ? StringTable.Get(-660583093)
                     : CurrentDebugView == DebugView.AD_SPACE_PERFORMANCE
-                    ? StringTable.tu(-660583057)
+                    ? StringTable.Get(-660583057)
                     : CurrentDebugView == DebugView.GLOBAL_ADVERTISING_PERFORMANCE
-                    ? StringTable.tu(-660582779)
+                    ? StringTable.Get(-660582779)
                     : string.Empty);
 
                 // The previous skin is restored after the window is drawn, so the custom debug
@@ -664,7 +664,7 @@ namespace TalneVel
                 GUI.skin = DebugSkin != null ? DebugSkin : GUI.skin;
                 // The window id comes from a fixed string hash. It must stay stable across frames
                 // so that dragging keeps its position.
-                AdManager.DebugWindowRect = GUI.Window(StringTable.tu(-660582737).GetHashCode(), AdManager.DebugWindowRect, AdManager.debugViewFunction, debugTitle);
+                AdManager.DebugWindowRect = GUI.Window(StringTable.Get(-660582737).GetHashCode(), AdManager.DebugWindowRect, AdManager.debugViewFunction, debugTitle);
                 GUI.skin = tempSkin;
             }
         }
@@ -674,7 +674,7 @@ namespace TalneVel
             string temp = GetDebugString();
             string[] lines = temp.Split('\n');
 
-            GUIStyle debugStyle = GUI.skin.GetStyle(StringTable.tu(-660582715));
+            GUIStyle debugStyle = GUI.skin.GetStyle(StringTable.Get(-660582715));
             // Content height is line height × line count + 10. For example, 14 px × 20 lines + 10
             // = 290.
             int abundantHeight = ((int)debugStyle.lineHeight) * lines.Length + 10;
@@ -750,13 +750,12 @@ namespace TalneVel
         internal static string GetGlobalPerformanceText()
         {
             string debug = string.Empty;
-            debug += StringTable.tu(-660582711) + HourlyContactCount + StringTable.tu(-660583336);
-            debug += StringTable.tu(-660582679) + SessionContactCount + StringTable.tu(-660583336);
-            debug += StringTable.tu(-660582890) + AdTracker.abs() + StringTable.tu(-660583336);
-            debug += StringTable.tu(-660582859) + AdTracker.abt() + StringTable.tu(-660583336);
-            // The ratio is rounded to 2 decimals. If both AdTracker values are integers, the
-            // division truncates before Math.Round is applied.
-            debug += StringTable.tu(-660582835) + Math.Round((double)(AdTracker.abs() / AdTracker.abt()), 2) + StringTable.tu(-660582801);
+            debug += StringTable.Get(-660582711) + HourlyContactCount + StringTable.Get(-660583336);
+            debug += StringTable.Get(-660582679) + SessionContactCount + StringTable.Get(-660583336);
+            debug += StringTable.Get(-660582890) + AdTracker.GetContactTotal() + StringTable.Get(-660583336);
+            debug += StringTable.Get(-660582859) + AdTracker.GetContentCount() + StringTable.Get(-660583336);
+            // The ratio is rounded to 2 decimals.
+            debug += StringTable.Get(-660582835) + Math.Round((double)(AdTracker.GetContactTotal() / AdTracker.GetContentCount()), 2) + StringTable.Get(-660582801);
             return debug;
         }
 
@@ -775,7 +774,7 @@ namespace TalneVel
                     string performanceText = adSpace.GetPerformanceText();
                     if (performanceText != string.Empty)
                     {
-                        debug += performanceText + StringTable.tu(-660582801);
+                        debug += performanceText + StringTable.Get(-660582801);
                     }
                 }
             }
@@ -795,10 +794,10 @@ namespace TalneVel
                 // content is listed once.
                 if (adSpace.Debugging && adSpace.IsVisible() && !usedContents.Contains(adSpace.CurrentContent) && adSpace.CurrentContent != null)
                 {
-                    string performanceText = adSpace.CurrentContent.abk();
+                    string performanceText = adSpace.CurrentContent.GetPerformanceText();
                     if (performanceText != string.Empty)
                     {
-                        debug += performanceText + StringTable.tu(-660582801);
+                        debug += performanceText + StringTable.Get(-660582801);
                     }
 
                     usedContents.Add(adSpace.CurrentContent);
@@ -821,7 +820,7 @@ namespace TalneVel
                 // GetAdSpace returns whichever space was registered first.
                 if (a.GetSpaceName() == adSpace.GetSpaceName())
                 {
-                    Logger.LogWarning(StringTable.tu(-660582794) + a.GetSpaceName() + StringTable.tu(-660582494));
+                    Logger.LogWarning(StringTable.Get(-660582794) + a.GetSpaceName() + StringTable.Get(-660582494));
                 }
             }
 

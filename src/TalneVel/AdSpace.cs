@@ -143,9 +143,9 @@ namespace TalneVel
          * </summary>
          */
         internal PageNavigator Machine = new PageNavigator();
-        internal ContactState ContactStep = new ContactState(StringTable.tu(-660584073));
-        internal RequestState RequestStep = new RequestState(StringTable.tu(-660583786));
-        internal ClickState ClickStep = new ClickState(StringTable.tu(-660583756));
+        internal ContactState ContactStep = new ContactState(StringTable.Get(-660584073));
+        internal RequestState RequestStep = new RequestState(StringTable.Get(-660583786));
+        internal ClickState ClickStep = new ClickState(StringTable.Get(-660583756));
 
         /**
          * <summary>
@@ -225,9 +225,9 @@ namespace TalneVel
 
                 // The three steps are bound to this space before registration, so a registered
                 // space always has its steps wired.
-                ContactStep.hj(this);
-                RequestStep.gy(this);
-                ClickStep.hz(this);
+                ContactStep.Space(this);
+                RequestStep.Space(this);
+                ClickStep.Space(this);
 
                 AdManager.RegisterAdSpace(this);
             }
@@ -236,7 +236,7 @@ namespace TalneVel
                 // Registration may have happened before the failure, so the space is removed again
                 // to keep a half-built instance out of the list.
                 AdManager.UnregisterAdSpace(this);
-                Logger.LogError(StringTable.tu(-660583735) + SpaceName + StringTable.tu(-660583697) + e.Message);
+                Logger.LogError(StringTable.Get(-660583735) + SpaceName + StringTable.Get(-660583697) + e.Message);
             }
         }
 
@@ -355,8 +355,8 @@ namespace TalneVel
 
         public AdContactGeneratedCallback AdContactCallback
         {
-            get { return ClickStep.hy; }
-            set { ClickStep.hy = value; }
+            get { return ClickStep.onContact; }
+            set { ClickStep.onContact = value; }
         }
 
         public bool ProceedOnFinishDownload
@@ -467,7 +467,7 @@ namespace TalneVel
             {
                 // Shared by all ad spaces and created once. HideAndDontSave keeps the material and
                 // its shader out of the scene and out of scene unloads.
-                DebugMaterial = new Material(StringTable.tu(-660583691));
+                DebugMaterial = new Material(StringTable.Get(-660583691));
                 DebugMaterial.hideFlags = HideFlags.HideAndDontSave;
                 DebugMaterial.shader.hideFlags = HideFlags.HideAndDontSave;
             }
@@ -477,7 +477,7 @@ namespace TalneVel
             if (!AdFormatExtensions.IsValidForPlatform(FormatSetting))
             {
                 AdManager.UnregisterAdSpace(this);
-                Logger.LogError(StringTable.tu(-660583482) + FormatSetting.ToString() + StringTable.tu(-660583464) + PlatformHelper.GetCachedPlatform().ToString() + StringTable.tu(-660582494));
+                Logger.LogError(StringTable.Get(-660583482) + FormatSetting.ToString() + StringTable.Get(-660583464) + PlatformHelper.GetCachedPlatform().ToString() + StringTable.Get(-660582494));
             }
             else
             {
@@ -492,7 +492,7 @@ namespace TalneVel
          */
         internal virtual void EnterRunning()
         {
-            Logger.LogInfo(StringTable.tu(-660583665) + SpaceName, AdManager.VerboseMode.VERBOSE_LEVEL_3);
+            Logger.LogInfo(StringTable.Get(-660583665) + SpaceName, AdManager.VerboseMode.VERBOSE_LEVEL_3);
             // Clears any previous run, including content and timers, before the machine is started
             // from the contact step.
             StopRunning();
@@ -517,7 +517,7 @@ namespace TalneVel
             // The content is released through the tracker before the reference is nulled.
             if (RemoveContentOnDestroy)
             {
-                AdTracker.fq(CurrentContent, this);
+                AdTracker.Release(CurrentContent, this);
             }
 
             CurrentContent = null;
@@ -607,15 +607,15 @@ namespace TalneVel
                 AdSpaceStatus current = Machine.GetCurrent();
                 if (current == ContactStep)
                 {
-                    ContactState.ContactResult result = ContactStep.hj();
-                    // A skipped contact moves on to the request step only when the space is
-                    // forced.
-                    if (result == ContactState.ContactResult.SUCCESS || result == ContactState.ContactResult.SKIPPED && IsForced())
+                    ContactState.ContactResult result = ContactStep.Phase();
+                    // A space the server had no ad for moves on to the request step only when the
+                    // space is forced.
+                    if (result == ContactState.ContactResult.FINISHED || result == ContactState.ContactResult.ERROR_ON_SERVER && IsForced())
                     {
                         Machine.SetPending(RequestStep);
                     }
                 }
-                else if (current == RequestStep && RequestStep.gy() == RequestState.RequestResult.DONE)
+                else if (current == RequestStep && RequestStep.State() == RequestState.RequestResult.READY)
                 {
                     Machine.SetPending(ClickStep);
                 }
@@ -628,9 +628,9 @@ namespace TalneVel
 
             // The steps are stopped in reverse order before being nulled. After this, the instance
             // must not be updated again.
-            ClickStep.hz(now);
-            RequestStep.gy(now);
-            ContactStep.hj(now);
+            ClickStep.Progress(now);
+            RequestStep.Progress(now);
+            ContactStep.Progress(now);
             Machine.Clear();
 
             ClickStep = null;
@@ -640,7 +640,7 @@ namespace TalneVel
 
             if (RemoveContentOnDestroy)
             {
-                AdTracker.fq(CurrentContent, this);
+                AdTracker.Release(CurrentContent, this);
             }
 
             AdManager.UnregisterAdSpace(this);
@@ -649,8 +649,8 @@ namespace TalneVel
             // cleared.
             if (CurrentContent != null)
             {
-                CurrentContent.fk(this);
-                CurrentContent.fm(this);
+                CurrentContent.CloseExposure(this);
+                CurrentContent.RemoveSpace(this);
                 CurrentContent = null;
             }
         }
@@ -667,8 +667,8 @@ namespace TalneVel
          */
         public bool HasAdContent()
         {
-            // Content counts only once it is fully loaded and the last check on it returns false.
-            return CurrentContent != null && CurrentContent.fj() == AdContent.ContentStatus.LOADED && !CurrentContent.aba();
+            // Content counts only once it is ready and is not the none content.
+            return CurrentContent != null && CurrentContent.GetStatus() == AdContent.ContentStatus.READY && !CurrentContent.IsNoneContent();
         }
 
         internal void MarkVisible()
@@ -719,7 +719,7 @@ namespace TalneVel
          */
         public void OpenLandingPage()
         {
-            ClickStep.aco();
+            ClickStep.OpenLandingPage();
         }
 
         /**
@@ -762,7 +762,7 @@ namespace TalneVel
             // Tests the content's category bits with bit 4 masked out. A content whose only bit is
             // 4 (the non-clickable value) is not clickable, and a space without content is never
             // clickable.
-            return GetContent() != null && ((int)GetContent().abb() & ~4) != 0;
+            return GetContent() != null && ((int)GetContent().GetCategory() & ~4) != 0;
         }
 
         /**
@@ -793,7 +793,7 @@ namespace TalneVel
                 return false;
             }
 
-            return CurrentContent == null || CurrentContent.fj(this);
+            return CurrentContent == null || CurrentContent.CanContact(this);
         }
 
         internal virtual void CommitContact(float time, bool notifyContent)
@@ -803,7 +803,7 @@ namespace TalneVel
 
             if (notifyContent && CurrentContent != null)
             {
-                CurrentContent.fj(this, time);
+                CurrentContent.CommitExposure(this, time);
             }
         }
 
@@ -824,7 +824,7 @@ namespace TalneVel
 
             if (CurrentContent != null)
             {
-                CurrentContent.fk(this);
+                CurrentContent.CloseExposure(this);
             }
         }
 
@@ -834,7 +834,7 @@ namespace TalneVel
 
             if (CurrentContent != null)
             {
-                CurrentContent.abl(this);
+                CurrentContent.OpenExposure(this);
             }
         }
 
@@ -848,10 +848,10 @@ namespace TalneVel
 
             if (CurrentContent != null)
             {
-                CurrentContent.fj(FrameDelta);
+                CurrentContent.AddContactTime(FrameDelta);
             }
 
-            ClickStep.hz(true);
+            ClickStep.TryTrack(true);
         }
 
         internal void ReleaseContent(float time, bool stopClick)
@@ -860,7 +860,7 @@ namespace TalneVel
 
             if (stopClick)
             {
-                ClickStep.hz(false);
+                ClickStep.TryTrack(false);
             }
 
             if (HasContactRef())
@@ -882,7 +882,7 @@ namespace TalneVel
 
                     if (CurrentContent != null)
                     {
-                        CurrentContent.abh();
+                        CurrentContent.CountImpression();
                     }
                 }
 
@@ -890,14 +890,14 @@ namespace TalneVel
 
                 if (CurrentContent != null)
                 {
-                    CurrentContent.fk(this);
+                    CurrentContent.CloseExposure(this);
                 }
             }
         }
 
         internal virtual bool IsWaiting()
         {
-            return PendingSince != 0f || CurrentContent != null && CurrentContent.fe;
+            return PendingSince != 0f || CurrentContent != null && CurrentContent.IsReady;
         }
 
         internal virtual bool HasDelayed()
@@ -914,7 +914,7 @@ namespace TalneVel
         {
             if (CurrentContent != null)
             {
-                CurrentContent.fl();
+                CurrentContent.ResetContactCount();
             }
 
             AdContact.AdContactData contactData = new AdContact.AdContactData(SpaceName, (int)category, count);
@@ -925,6 +925,14 @@ namespace TalneVel
             ImpressionCount++;
 
             return ret;
+        }
+
+        internal enum SpacePhase
+        {
+            WAITING,
+            INIT,
+            LOADED,
+            RUNNING
         }
 
         public enum AdSpaceType {

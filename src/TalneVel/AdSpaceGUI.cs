@@ -63,7 +63,7 @@ namespace TalneVel
             {
                 // do not allow for banner ads
                 if (adSpaceFormat == AdFormat.BANNER_480x120 || adSpaceFormat == AdFormat.BANNER_320x160)
-                    throw (new Exception(StringTable.tu(-660584999) + adSpaceFormat.ToString() + StringTable.tu(-660583380)));
+                    throw (new Exception(StringTable.Get(-660584999) + adSpaceFormat.ToString() + StringTable.Get(-660583380)));
 
 
                 // setup initial params
@@ -81,7 +81,7 @@ namespace TalneVel
             {
                 AdManager.UnregisterAdSpace(this);
                 // delete ad space
-                Logger.LogError(StringTable.tu(-660583735) + SpaceName + StringTable.tu(-660583697) + e.Message);
+                Logger.LogError(StringTable.Get(-660583735) + SpaceName + StringTable.Get(-660583697) + e.Message);
             }
         }
 
@@ -107,7 +107,7 @@ namespace TalneVel
         {
             // throw back exception in awake internal
             if (FormatSetting == AdFormat.BANNER_480x120 || FormatSetting == AdFormat.BANNER_320x160)
-                throw (new Exception(StringTable.tu(-660584999) + FormatSetting.ToString() + StringTable.tu(-660583380)));
+                throw (new Exception(StringTable.Get(-660584999) + FormatSetting.ToString() + StringTable.Get(-660583380)));
 
             // call base class method
             base.ValidateFormat();
@@ -118,14 +118,14 @@ namespace TalneVel
         /// Applies the ad content texture to the gui asset.
         /// </summary>
         /// <param name="adSpaceContentData"></param>
-        internal override void __necc42e9f3d8ccd286f9fcdc0(AdContent adSpaceContentData, AudioSource audio, bool HasVideoContent)
+        internal override void ApplyContent(AdContent adSpaceContentData, AudioSource audio, bool HasVideoContent)
         {
             if(adSpaceContentData != null)
             {
                 // Content without a texture keeps the previous asset but still becomes the current
                 // content. The 'as' cast yields null for non-Texture2D content.
-                if (adSpaceContentData.em != null)
-                  _guiAsset = adSpaceContentData.em as Texture2D;
+                if (adSpaceContentData.Texture2 != null)
+                  _guiAsset = adSpaceContentData.Texture2 as Texture2D;
 
                 CurrentContent = adSpaceContentData;
             }
@@ -152,7 +152,7 @@ namespace TalneVel
                     // ini new rendering type
                     GL.Begin(GL.LINES);
 
-                    GL.Color(__necc42e9f3d8ccd286f9fcdc0(true) ? Color.green : Color.red);
+                    GL.Color(CanShowContent(true) ? Color.green : Color.red);
 
                     foreach (Vector2 v in _visibleCornerPoints)
                     {
@@ -255,9 +255,9 @@ namespace TalneVel
             return null;
         }
 
-        internal override void __necc42e9f3d8ccd286f9fcdc0(float deltaTime)
+        internal override void UpdateStateMachine(float deltaTime)
         {
-            base.__necc42e9f3d8ccd286f9fcdc0(deltaTime);
+            base.UpdateStateMachine(deltaTime);
 
             // proceed only when we have content
             if (HasAdContent() || IsForced())
@@ -318,9 +318,9 @@ namespace TalneVel
         /// Checks whether the ad space satisfies the visibility constraints.
         /// </summary>
         /// <param name="checkPosition"></param>
-        internal override bool __necc42e9f3d8ccd286f9fcdc0(bool checkPosition = true)
+        internal override bool CanShowContent(bool checkPosition = true)
         {
-            if (base.__necc42e9f3d8ccd286f9fcdc0(true) == true && !HasDelayed() && !HasContactRef())
+            if (base.CanShowContent(true) == true && !HasDelayed() && !HasContactRef())
             {
                 // parent Object and script
                 bool displyInfo = SpaceObject != null && SpaceObject.active;
@@ -357,21 +357,21 @@ namespace TalneVel
                 displayInfo = scritp != null && scritp.enabled;
             }
 
-            if (DebugEnabled == false || displayInfo == false || AdManager.IsLogin() == false || Machine.afi() != (AdSpaceStatus)ClickStep)
+            if (DebugEnabled == false || displayInfo == false || AdManager.IsLogin() == false || Machine.GetCurrent() != (AdSpaceStatus)ClickStep)
                 return string.Empty;
 
             // collect data
             string result = string.Empty;
-            result += StringTable.tu(-660583339) + GetSpaceName() + StringTable.tu(-660583336);
-            result += GetContent() == null ? StringTable.tu(-660585439) : GetContent().abb() == AdSpaceCategory.AD_VISIBILITY ? StringTable.tu(-660585424) : GetContent().abb() == AdSpaceCategory.AD_CLICKS ? StringTable.tu(-660585397) : GetContent().abb() == AdSpaceCategory.AD_ACTIONS ? StringTable.tu(-660585380) : StringTable.tu(-660585364);
-            result += StringTable.tu(-660583328) + ContactTally + StringTable.tu(-660583336);
-            result += StringTable.tu(-660582930) + AccumulatedTime + StringTable.tu(-660583336);
-            result += StringTable.tu(-660582967) + IdleTime + StringTable.tu(-660583336);
-            result += StringTable.tu(-660585347) + (HasDelayed() == false ? 0f : (AdConfig.CoolOffPeriod - (LastUpdateTime - ContactTimestamp))) + StringTable.tu(-660583336);
-            result += StringTable.tu(-660583023) + ImpressionCount + StringTable.tu(-660583336);
-            result += StringTable.tu(-660583000) + Math.Round((double)(AccumulatedTime / ImpressionCount), 2) + StringTable.tu(-660583336);
-            result += StringTable.tu(-660585054) + Math.Round((ReservedTimer * 100f), 2) + StringTable.tu(-660585032);
-            result += StringTable.tu(-660585009) + Math.Round((_coveragePercent * 100f), 2) + StringTable.tu(-660585032);
+            result += StringTable.Get(-660583339) + GetSpaceName() + StringTable.Get(-660583336);
+            result += GetContent() == null ? StringTable.Get(-660585439) : GetContent().GetCategory() == AdSpaceCategory.AD_VISIBILITY ? StringTable.Get(-660585424) : GetContent().GetCategory() == AdSpaceCategory.AD_CLICKS ? StringTable.Get(-660585397) : GetContent().GetCategory() == AdSpaceCategory.AD_ACTIONS ? StringTable.Get(-660585380) : StringTable.Get(-660585364);
+            result += StringTable.Get(-660583328) + ContactTally + StringTable.Get(-660583336);
+            result += StringTable.Get(-660582930) + AccumulatedTime + StringTable.Get(-660583336);
+            result += StringTable.Get(-660582967) + IdleTime + StringTable.Get(-660583336);
+            result += StringTable.Get(-660585347) + (HasDelayed() == false ? 0f : (AdConfig.CoolOffPeriod - (LastUpdateTime - ContactTimestamp))) + StringTable.Get(-660583336);
+            result += StringTable.Get(-660583023) + ImpressionCount + StringTable.Get(-660583336);
+            result += StringTable.Get(-660583000) + Math.Round((double)(AccumulatedTime / ImpressionCount), 2) + StringTable.Get(-660583336);
+            result += StringTable.Get(-660585054) + Math.Round((ReservedTimer * 100f), 2) + StringTable.Get(-660585032);
+            result += StringTable.Get(-660585009) + Math.Round((_coveragePercent * 100f), 2) + StringTable.Get(-660585032);
             return result;
         }
 
@@ -387,7 +387,7 @@ namespace TalneVel
         /// Creates the ad content request for this ad space.
         /// </summary>
         /// <returns></returns>
-        internal override AdContentRequest __necc42e9f3d8ccd286f9fcdc0()
+        internal override AdContentRequest CreateContentRequest()
         {
             // new ad space request
             AdContentRequest adContentRequest = new AdContentRequest();

@@ -26,7 +26,7 @@ namespace TalneVel
         /// Default shader texture property. StoreAdSpaceMeshVertices also restores this name when
         /// video on mobile swaps in the shared material.
         /// </summary>
-        internal string ShaderProperty = StringTable.tu(-660585310);
+        internal string ShaderProperty = StringTable.Get(-660585310);
         internal string MaterialName = string.Empty;
         private Vector2[] _adSpaceUv = null;
         /// <summary>
@@ -111,7 +111,7 @@ namespace TalneVel
             {
                 AdManager.UnregisterAdSpace(this);
                 // delete ad space
-                Logger.LogError(StringTable.tu(-660583735) + SpaceName + StringTable.tu(-660583697) + e.Message);
+                Logger.LogError(StringTable.Get(-660583735) + SpaceName + StringTable.Get(-660583697) + e.Message);
             }
         }
 
@@ -173,10 +173,10 @@ namespace TalneVel
         {
             // Makes sure the camera carries the named component, and adds it if absent. This needs
             // _adCamera to be non-null.
-            Component component = _adCamera.gameObject.GetComponent(StringTable.tu(-660585293));
+            Component component = _adCamera.gameObject.GetComponent(StringTable.Get(-660585293));
 
             if (component == null)
-                _adCamera.gameObject.AddComponent(StringTable.tu(-660585293));
+                _adCamera.gameObject.AddComponent(StringTable.Get(-660585293));
 
             // store ad space mesh and create uv list if available
             StoreAdSpaceMeshVertices();
@@ -250,17 +250,17 @@ namespace TalneVel
         /// Applies the ad content texture to the advertising material.
         /// </summary>
         /// <param name="adSpaceContentData"></param>
-        internal override void __necc42e9f3d8ccd286f9fcdc0(AdContent adSpaceContentData, AudioSource audio, bool HasVideoContent)
+        internal override void ApplyContent(AdContent adSpaceContentData, AudioSource audio, bool HasVideoContent)
         {
             // Both values are set only by StoreAdSpaceMeshVertices, via ValidateFormat. Content
             // that arrives before that, or for an object with no matching material, is ignored.
             if (_adSpaceUv == null || _adSpaceMeaterial == null)
                 return; // advertising material not set
 
-            _adSpaceMeaterial.SetTexture(ShaderProperty, adSpaceContentData.em);
+            _adSpaceMeaterial.SetTexture(ShaderProperty, adSpaceContentData.Texture2);
             // The scale comes from the content, so only part of the texture may fill the 0..1 uv
             // rect.
-            _adSpaceMeaterial.SetTextureScale(ShaderProperty, adSpaceContentData.abc());
+            _adSpaceMeaterial.SetTextureScale(ShaderProperty, adSpaceContentData.GetScale());
 
             // cache ad space intersection coordinates
             BuildSamples();
@@ -349,7 +349,7 @@ namespace TalneVel
             {
                 // On a miss WorldPoint stays Vector3.zero, so that corner collapses to the model
                 // origin.
-                Logger.LogWarning(StringTable.tu(-660585280)); // could not find intersection
+                Logger.LogWarning(StringTable.Get(-660585280)); // could not find intersection
             }
         }
 
@@ -357,11 +357,11 @@ namespace TalneVel
         /// Updates cached visibility data of the ad space.
         /// </summary>
         /// <param name="deltaTime"></param>
-        internal override void __necc42e9f3d8ccd286f9fcdc0(float deltaTime)
+        internal override void UpdateStateMachine(float deltaTime)
         {
             // The base update runs first, because VisibleOnScreen and the content state used below
             // come from it.
-            base.__necc42e9f3d8ccd286f9fcdc0(deltaTime);
+            base.UpdateStateMachine(deltaTime);
 
             if (HasAdContent() || IsForced())
             {
@@ -430,10 +430,10 @@ namespace TalneVel
         internal override void DrawDebugInfo()
         {
             // render ad space bounds and frustum bounds
-            if (VisibleOnScreen && AdSpace.DebugMaterial != null && AdManager.IsLogin() && Machine.afi() == (AdSpaceStatus)ClickStep)
+            if (VisibleOnScreen && AdSpace.DebugMaterial != null && AdManager.IsLogin() && Machine.GetCurrent() == (AdSpaceStatus)ClickStep)
             {
                 // Green when the visibility check passes, red when it fails.
-                Color col = __necc42e9f3d8ccd286f9fcdc0(true) ? Color.green : Color.red;
+                Color col = CanShowContent(true) ? Color.green : Color.red;
 
                 for (var jj = 0; jj < AdSpace.DebugMaterial.passCount; ++jj)
                 {
@@ -507,26 +507,26 @@ namespace TalneVel
                 displayInfo = scritp != null && scritp.enabled;
             }
 
-            if (DebugEnabled == false || displayInfo == false || AdManager.IsLogin() == false || Machine.afi() != (AdSpaceStatus)ClickStep)
+            if (DebugEnabled == false || displayInfo == false || AdManager.IsLogin() == false || Machine.GetCurrent() != (AdSpaceStatus)ClickStep)
                 return string.Empty;
 
 
             // collect data
             string result = string.Empty;
-            result += StringTable.tu(-660583339) + GetSpaceName() + StringTable.tu(-660583336);
-            result += GetContent() == null ? StringTable.tu(-660585439) : GetContent().abb() == AdSpaceCategory.AD_VISIBILITY ? StringTable.tu(-660585424) : GetContent().abb() == AdSpaceCategory.AD_CLICKS ? StringTable.tu(-660585397) : GetContent().abb() == AdSpaceCategory.AD_ACTIONS ? StringTable.tu(-660585380) : StringTable.tu(-660585364);
-            result += StringTable.tu(-660583328) + ContactTally + StringTable.tu(-660583336);
-            result += StringTable.tu(-660582930) + AccumulatedTime + StringTable.tu(-660583336);
-            result += StringTable.tu(-660582967) + IdleTime + StringTable.tu(-660583336);
+            result += StringTable.Get(-660583339) + GetSpaceName() + StringTable.Get(-660583336);
+            result += GetContent() == null ? StringTable.Get(-660585439) : GetContent().GetCategory() == AdSpaceCategory.AD_VISIBILITY ? StringTable.Get(-660585424) : GetContent().GetCategory() == AdSpaceCategory.AD_CLICKS ? StringTable.Get(-660585397) : GetContent().GetCategory() == AdSpaceCategory.AD_ACTIONS ? StringTable.Get(-660585380) : StringTable.Get(-660585364);
+            result += StringTable.Get(-660583328) + ContactTally + StringTable.Get(-660583336);
+            result += StringTable.Get(-660582930) + AccumulatedTime + StringTable.Get(-660583336);
+            result += StringTable.Get(-660582967) + IdleTime + StringTable.Get(-660583336);
             // Remaining cool-off is shown only while delayed: CoolOffPeriod minus the time since
             // the last contact.
-            result += StringTable.tu(-660585347) + (HasDelayed() == false ? 0f : (AdConfig.CoolOffPeriod - (LastUpdateTime - ContactTimestamp))) + StringTable.tu(-660583336);
-            result += StringTable.tu(-660583023) + ImpressionCount + StringTable.tu(-660583336);          
+            result += StringTable.Get(-660585347) + (HasDelayed() == false ? 0f : (AdConfig.CoolOffPeriod - (LastUpdateTime - ContactTimestamp))) + StringTable.Get(-660583336);
+            result += StringTable.Get(-660583023) + ImpressionCount + StringTable.Get(-660583336);          
             // With ImpressionCount at 0 the division yields no finite number.
-            result += StringTable.tu(-660583000) + Math.Round((double)(AccumulatedTime / ImpressionCount), 2) + StringTable.tu(-660583336);
-            result += StringTable.tu(-660585066) + _normalToCameraAngle + StringTable.tu(-660583336);
-            result += StringTable.tu(-660585054) + Math.Round(ReservedTimer * 100f, 2) + StringTable.tu(-660585032);
-            result += StringTable.tu(-660585009) + Math.Round(_adScreenCoveragePercentage * 100f, 2) + StringTable.tu(-660585032);
+            result += StringTable.Get(-660583000) + Math.Round((double)(AccumulatedTime / ImpressionCount), 2) + StringTable.Get(-660583336);
+            result += StringTable.Get(-660585066) + _normalToCameraAngle + StringTable.Get(-660583336);
+            result += StringTable.Get(-660585054) + Math.Round(ReservedTimer * 100f, 2) + StringTable.Get(-660585032);
+            result += StringTable.Get(-660585009) + Math.Round(_adScreenCoveragePercentage * 100f, 2) + StringTable.Get(-660585032);
 
 
             return result;
@@ -701,7 +701,7 @@ namespace TalneVel
         /// Creates the ad content request for this ad space.
         /// </summary>
         /// <returns></returns>
-        internal override AdContentRequest __necc42e9f3d8ccd286f9fcdc0()
+        internal override AdContentRequest CreateContentRequest()
         {
             // new ad space request
             AdContentRequest adContentRequest = new AdContentRequest();
@@ -721,11 +721,11 @@ namespace TalneVel
         /// Checks whether the ad space satisfies the visibility constraints.
         /// </summary>
         /// <param name="checkPosition"></param>
-        internal override bool __necc42e9f3d8ccd286f9fcdc0(bool checkPosition = true)
+        internal override bool CanShowContent(bool checkPosition = true)
         {
             // The base check is always run with true, whatever checkPosition is. An ad space still
             // delayed or with a contact reference fails outright.
-            if (base.__necc42e9f3d8ccd286f9fcdc0(true) == true && !HasDelayed() && !HasContactRef())
+            if (base.CanShowContent(true) == true && !HasDelayed() && !HasContactRef())
             {
                 // check visible screen area
                 bool visibleAreaPercentageConstraint = ReservedTimer >= AdConfig.MinScreenPercentage;
@@ -816,7 +816,7 @@ namespace TalneVel
                 {
                     replacedMaterials[replacedIndex] = _staticMaterial;
                     _adSpaceMeaterial = _staticMaterial;
-                    ShaderProperty = StringTable.tu(-660585310);
+                    ShaderProperty = StringTable.Get(-660585310);
                     SpaceObject.renderer.materials = replacedMaterials;
                 }
             }

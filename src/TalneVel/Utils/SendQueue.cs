@@ -82,8 +82,8 @@ namespace TalneVel.Utils
 
 						NameValueCollection requestParameters = new NameValueCollection ();
 
-						requestParameters[StringTable.tu(-660584171)] = AdManager.GetPendingLoginId();
-						requestParameters[StringTable.tu(-660581876)] = jsonString;
+						requestParameters[StringTable.Get(-660584171)] = AdManager.GetPendingLoginId();
+						requestParameters[StringTable.Get(-660581876)] = jsonString;
 
 						// The callbacks are taken and removed before sending, so callbacks
 						// registered afterwards belong to the next batch.

@@ -20,7 +20,7 @@ namespace TalneVel.Utils
             {
                 var _instance = new GameObject("WebGLConnector", typeof(UpdateBehaviour));
                 var connector = _instance.GetComponent<UpdateBehaviour>();
-                connector.SetInterval(_freq);
+                connector.SetDelay(_freq);
             }
         }
 
