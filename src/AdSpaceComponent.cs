@@ -133,6 +133,17 @@ public abstract class AdSpaceComponent : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Steps the space's state machine once a frame.
+	/// </summary>
+	protected void Update()
+	{
+		if (this.adSpace != null)
+		{
+			this.adSpace.UpdateStateMachine(Time.time);
+		}
+	}
+
+	/// <summary>
 	/// Unity calls this after each camera renders, so ReleaseResources may run several times a
 	/// frame.
 	/// </summary>

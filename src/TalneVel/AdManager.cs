@@ -567,10 +567,11 @@ namespace TalneVel
         {
             AdManager.TimeNow = UnityEngine.Time.time;
 
-            // Tracking is flushed before content requests. Both flush before the state machines
-            // advance, so requests queued this frame go out on the next Update.
+            // Tracking is flushed before content requests and leads. All flush before the state
+            // machines advance, so requests queued this frame go out on the next Update.
             AdManager.TrackingQueue.Flush(AdManager.TimeNow);
             AdManager.AdContentQueue.Flush(AdManager.TimeNow);
+            AdManager.LeadQueue.Flush(AdManager.TimeNow);
 
             Logger.Flush();
             AdTracker.Update();

@@ -724,6 +724,17 @@ namespace TalneVel
 
         /**
          * <summary>
+         * Creates a lead for the ad content of this space; the callback gets the server's result,
+         * or false when the content takes no leads.
+         * </summary>
+         */
+        public void CreateLead(LeadCreatedCallback leadCreatedCallback)
+        {
+            ClickStep.RequestLead(leadCreatedCallback == null ? null : new BoolCallback(leadCreatedCallback));
+        }
+
+        /**
+         * <summary>
          * Test if or not is AD currently on screen visible status
          * </summary>
          */

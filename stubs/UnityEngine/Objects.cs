@@ -56,9 +56,14 @@ namespace UnityEngine
 		public Component AddComponent(string type)
 		{
 			foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-				foreach (Type t in a.GetTypes())
+				foreach (Type t in Types(a))
 					if (t.Name == type && typeof(Component).IsAssignableFrom(t)) return AddComponent(t);
 			return null;
+		}
+
+		private static Type[] Types(System.Reflection.Assembly a)
+		{
+			try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException) { return new Type[0]; }
 		}
 
 		public Component AddComponent(Type type)
