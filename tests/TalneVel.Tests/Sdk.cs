@@ -8,6 +8,9 @@ using TalneVel.Utils;
 using UnityEngine;
 using Xunit;
 
+// The SDK and the Unity stand-in keep static state: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>One ad service stand-in on loopback for the tests that run the SDK's jobs.</summary>
 public sealed class ServerFixture : IDisposable
 {
@@ -36,6 +39,8 @@ internal static class Sdk
 	{
 		foreach (AdSpace space in AdManager.AdSpaces.ToArray()) space.OnDestroy();
 		EngineLoop.Reset();
+		AdScheduler.SetSuspended(false);
+		((System.Collections.IList)typeof(AdTracker).GetField("contents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		AdManager.IsInitialized = false;
 		AdManager.HasStarted = false;
 		AdManager.ResetLogin();
@@ -68,6 +73,6 @@ internal static class Sdk
 
 	internal static bool Ready(params AdSpaceComponent[] spaces)
 	{
-		return Scene.RunUntil(() => Array.TrueForAll(spaces, s => s.GetAdSpace.Machine.GetCurrent() == s.GetAdSpace.ClickStep));
+		return Scene.RunUntil(() => Array.TrueForAll(spaces, s => s.GetAdSpace != null && s.GetAdSpace.Machine.GetCurrent() == s.GetAdSpace.ClickStep));
 	}
 }
