@@ -14,13 +14,16 @@ public sealed class Scene
 	public AdSpaceGUIComponent Menu;
 	public AdSpaceGUIComponent Shop;
 
-	/// <summary>Runs frames of 0.1 s until the condition holds or the simulated seconds pass.</summary>
+	/// <summary>
+	/// Runs frames of 0.1 s, ten times faster than real time, until the condition holds or the
+	/// simulated seconds pass.
+	/// </summary>
 	public static bool RunUntil(Func<bool> done, float seconds = 60f)
 	{
 		for (float t = 0f; t < seconds && !done(); t += 0.1f)
 		{
 			EngineLoop.Step(0.1f);
-			Thread.Sleep(2);
+			Thread.Sleep(10);
 		}
 		return done();
 	}
