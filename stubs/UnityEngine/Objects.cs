@@ -19,6 +19,8 @@ namespace UnityEngine
 
 		/// <summary>Takes effect at the end of the frame, as in Unity.</summary>
 		public static void Destroy(Object obj) { EngineLoop.Destroy(obj); }
+
+		public static T FindObjectOfType<T>() where T : Component { return EngineLoop.FindFirst<T>(); }
 	}
 
 	public sealed class GameObject : Object

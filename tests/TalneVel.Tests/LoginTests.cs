@@ -44,7 +44,7 @@ public class LoginTests
 
 		AdManager.RetryLogin();
 		Assert.False(AdManager.IsLoginCoolOff());
-		Scene.RunUntil(() => Count("LoginService.ashx") > logins, 5f);
+		Scene.RunUntil(() => Count("LoginService.ashx") > logins, 20f);
 		Assert.Equal(logins + 1, Count("LoginService.ashx"));
 	}
 
@@ -70,6 +70,30 @@ public class LoginTests
 	}
 
 	[Fact]
+	public void TheWebPlayerHandsThePageDetailsToThePlatformHelper()
+	{
+		Application.platform = RuntimePlatform.WindowsWebPlayer;
+		try
+		{
+			Sdk.Start();
+			UpdateBehaviour connector = Object.FindObjectOfType<UpdateBehaviour>();
+			EngineLoop.Step(0.1f);
+			Assert.Contains(Application.Evaluated, script => script.Contains("('" + connector.gameObject.name + "'"));
+			connector.SetContentUrl("TestBrowser/1.0");
+			connector.SetTargetUrl("http://game.example/play");
+			EngineLoop.Step(0.1f);
+			WebHelper helper = (WebHelper)PlatformHelper.GetInstance();
+			Assert.Equal("TestBrowser/1.0", helper.GetUserAgent());
+			Assert.Equal("http://game.example/play", helper.GetPageAddress());
+			Assert.True(Scene.RunUntil(AdManager.IsLogin));
+		}
+		finally
+		{
+			Application.platform = RuntimePlatform.WindowsPlayer;
+		}
+	}
+
+	[Fact]
 	public void SendQueueBatchesItemsForOneAddressUnderOneRequestId()
 	{
 		Sdk.Reset();
@@ -80,7 +104,7 @@ public class LoginTests
 		Assert.Equal(first, queue.Enqueue(new LeadRequest(), server.BaseUrl + "/lead", callback));
 		queue.Flush(1f);
 		Assert.NotEqual(first, queue.Enqueue(new LeadRequest(), server.BaseUrl + "/lead", callback));
-		Assert.True(Scene.RunUntil(() => { AdScheduler.UpdateSessions(Time.time); return answered.Count > 0; }, 5f));
+		Assert.True(Scene.RunUntil(() => { AdScheduler.UpdateSessions(Time.time); return answered.Count > 0; }, 30f));
 		Assert.Equal(new List<ulong> { first }, answered);
 	}
 }

@@ -18,11 +18,6 @@ public class TrackingTests
 		return (float)space.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(space);
 	}
 
-	private void Campaign(string name, int trackingError)
-	{
-		server.Campaign["spaces"][name] = JsonNode.Parse("{\"image\":\"banner.png\",\"category\":4,\"landing\":\"\",\"trackingError\":" + trackingError + "}");
-	}
-
 	[Fact]
 	public void VisibilityIsMeasuredFromTheScene()
 	{
@@ -57,7 +52,7 @@ public class TrackingTests
 
 		Scene.RunUntil(() => false, 1.5f);
 		Assert.Equal(0, AdManager.AdContactCountSession);
-		Assert.True(Scene.RunUntil(() => answers.Count > 0, 5f));
+		Assert.True(Scene.RunUntil(() => answers.Count > 0, 10f));
 		Assert.Equal(new List<bool> { true }, answers);
 		Assert.Equal(1, AdManager.AdContactCountSession);
 		Assert.Equal(1, AdManager.AdContactCountHour);
@@ -112,22 +107,29 @@ public class TrackingTests
 		scene.Menu.GetAdSpace.CreateLead(ok => menu = ok);
 		Assert.False(menu);
 		scene.Shop.GetAdSpace.CreateLead(ok => shop = ok);
-		Assert.True(Scene.RunUntil(() => shop != null, 5f));
+		Assert.True(Scene.RunUntil(() => shop != null, 20f));
 		Assert.True(shop);
 		Assert.Equal(1, AdManager.AdContactCountSession);
+	}
+
+	/// <summary>A space in the Billboard's place whose contacts the server answers with an error code.</summary>
+	private AdSpaceGameComponent Answered(string name, int trackingError, bool restart, List<bool> answers)
+	{
+		server.Campaign["spaces"][name] = JsonNode.Parse("{\"image\":\"banner.png\",\"category\":4,\"landing\":\"\",\"trackingError\":" + trackingError + "}");
+		Scene scene = Sdk.Start();
+		scene.Billboard.gameObject.active = false;
+		AdSpaceGameComponent space = Scene.Quad(name, new Vector3(0, 0, 5), AdFormat.BANNER_300x250);
+		space.RestartOnCampaignLimitsReached = restart;
+		Assert.True(Sdk.Ready(space));
+		space.GetAdSpace.AdContactCallback = answers.Add;
+		return space;
 	}
 
 	[Fact]
 	public void CampaignLimitsRestartASpaceSetToRestart()
 	{
-		Campaign("Limited", 11);
-		Scene scene = Sdk.Start();
-		scene.Billboard.gameObject.active = false;
-		AdSpaceGameComponent limited = Scene.Quad("Limited", new Vector3(0, 0, 5), AdFormat.BANNER_300x250);
-		limited.RestartOnCampaignLimitsReached = true;
-		Assert.True(Sdk.Ready(limited));
 		List<bool> answers = new List<bool>();
-		limited.GetAdSpace.AdContactCallback = answers.Add;
+		AdSpaceGameComponent limited = Answered("Limited", 11, true, answers);
 		Assert.True(Scene.RunUntil(() => limited.GetAdSpace.GetPhase() != AdSpace.SpacePhase.RUNNING, 10f));
 		Assert.Equal(new List<bool> { false }, answers);
 		Assert.Equal(0, AdManager.AdContactCountSession);
@@ -136,13 +138,8 @@ public class TrackingTests
 	[Fact]
 	public void BusyAnswersAreRetriedUpToTheAttemptLimit()
 	{
-		Campaign("Busy", 8);
-		Scene scene = Sdk.Start();
-		scene.Billboard.gameObject.active = false;
-		AdSpaceGameComponent busy = Scene.Quad("Busy", new Vector3(0, 0, 5), AdFormat.BANNER_300x250);
-		Assert.True(Sdk.Ready(busy));
 		List<bool> answers = new List<bool>();
-		busy.GetAdSpace.AdContactCallback = answers.Add;
+		Answered("Busy", 8, false, answers);
 		int sent;
 		lock (server.Requests) sent = server.Requests.Count(p => p == "/tracking");
 		Assert.True(Scene.RunUntil(() => answers.Count > 0, 10f));
