@@ -91,6 +91,11 @@ public sealed class Scene
 		foreach (GUI.Drawing d in GUI.Textures)
 			Console.WriteLine("GUI space drawn at " + d.position + " from " + d.image.width + "x" + d.image.height + " texture, texcoords " + d.texCoords);
 
+		Texture2D gif = (Texture2D)GUI.Textures.Find(d => d.position.width == 180).image;
+		Color32 frame = gif.GetPixel32(0, 0);
+		RunUntil(() => gif.GetPixel32(0, 0).g != frame.g, 2f);
+		Console.WriteLine("Menu GIF steps from frame " + frame + " to " + gif.GetPixel32(0, 0));
+
 		int contacts = AdManager.AdContactCountSession;
 		scene.Billboard.GetAdSpace.AdContactCallback = ok => Console.WriteLine("Billboard: contact " + (ok ? "counted" : "failed"));
 		RunUntil(() => AdManager.AdContactCountSession > contacts, 20f);

@@ -7,7 +7,7 @@ using TalneVel;
 public class AdSpaceGameComponent : AdSpaceComponent
 {
 	public bool clickable = false;
-	public string shaderPropertyTextureName = "_MainTex";
+	public string shaderPropertyTextureName = StringTable.Get(-660585310);
 	public Material advertisingMaterial = null;
 	public AdSpaceGame.AdSpaceUvSet uvSet = AdSpaceGame.AdSpaceUvSet.AS_UV;
 
