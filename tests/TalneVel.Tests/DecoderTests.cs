@@ -5,15 +5,20 @@ using Xunit;
 
 public class DecoderTests
 {
-	private static Stream Ad(string file) { return File.OpenRead(Path.Combine(AppContext.BaseDirectory, "ads", file)); }
+	/// <summary>The decoder DecoderFactory picks for the file's extension, with the file read in.</summary>
+	private static IContentSink Decoder(string file, AdContent.ImageFormat expected)
+	{
+		AdContent.ImageFormat type;
+		IContentSink decoder = DecoderFactory.CreateDecoder(Path.GetExtension(file), out type);
+		Assert.Equal(expected, type);
+		Assert.True(decoder.SaveStream(File.OpenRead(Path.Combine(AppContext.BaseDirectory, "ads", file))));
+		return decoder;
+	}
 
 	[Fact]
 	public void PngDecoderWritesTheImageBottomRowFirst()
 	{
-		AdContent.ImageFormat type;
-		IContentSink png = DecoderFactory.CreateDecoder(".png", out type);
-		Assert.Equal(AdContent.ImageFormat.PNG, type);
-		Assert.True(png.SaveStream(Ad("banner.png")));
+		IContentSink png = Decoder("banner.png", AdContent.ImageFormat.PNG);
 		Texture2D texture = new Texture2D(512, 256);
 		Assert.Equal(-1, png.Save(texture));
 		Assert.Equal(new Color32(0, 0, 255, 255), texture.GetPixel32(0, 0));
@@ -24,10 +29,7 @@ public class DecoderTests
 	[Fact]
 	public void GifDecoderStepsThroughItsFrames()
 	{
-		AdContent.ImageFormat type;
-		IContentSink gif = DecoderFactory.CreateDecoder(".gif", out type);
-		Assert.Equal(AdContent.ImageFormat.GIF, type);
-		Assert.True(gif.SaveStream(Ad("frames.gif")));
+		IContentSink gif = Decoder("frames.gif", AdContent.ImageFormat.GIF);
 		Assert.True(gif.HasMore);
 		Assert.Equal(180, gif.Width);
 		Texture2D texture = new Texture2D(256, 256);
@@ -42,9 +44,7 @@ public class DecoderTests
 	[Fact]
 	public void TextureDecoderReadsJpg()
 	{
-		AdContent.ImageFormat type;
-		IContentSink jpg = DecoderFactory.CreateDecoder(".jpg", out type);
-		Assert.True(jpg.SaveStream(Ad("photo.jpg")));
+		IContentSink jpg = Decoder("photo.jpg", AdContent.ImageFormat.JPG);
 		Texture2D texture = new Texture2D(1024, 128);
 		jpg.Save(texture);
 		Color32 orange = texture.GetPixel32(727, 89);
