@@ -1,7 +1,8 @@
 // The Unity stand-in's own frame driver (not part of Unity's API): it plays the engine's part for
 // a host program or test. It keeps the live GameObjects and, for each frame, sets Time, calls
 // Awake/OnEnable, Start and Update, sends OnBecameVisible/OnBecameInvisible when a renderer's mesh
-// enters or leaves the main camera's frustum, then calls OnRenderObject and OnGUI by name.
+// enters or leaves the main camera's frustum, then calls OnRenderObject and OnGUI by name. As in
+// Unity, an exception thrown by a message is logged and the frame goes on.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -89,7 +90,9 @@ namespace UnityEngine
 		private static void Send(Component target, string message)
 		{
 			MethodInfo m = target.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-			if (m != null) m.Invoke(target, null);
+			if (m == null) return;
+			try { m.Invoke(target, null); }
+			catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
 		}
 
 		private static void UpdateVisibility()

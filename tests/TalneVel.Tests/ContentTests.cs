@@ -93,5 +93,7 @@ public class ContentTests
 		EngineLoop.Step(0.1f);
 		Assert.Null(AdManager.GetAdSpace("Wide"));
 		Assert.NotNull(AdManager.GetAdSpace("Menu"));
+		Assert.True(Sdk.Ready(scene.Menu));
+		Assert.Contains(Debug.Messages, m => m.Contains(AdFormat.BANNER_480x120.ToString()));
 	}
 }
