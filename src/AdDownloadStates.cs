@@ -442,7 +442,7 @@ internal sealed partial class RequestState : AdSpaceStatus {
 	/// This ignores callbacks for any url other than the last one requested.
 	/// </summary>
 	private void OnContentLoaded(AdContent content) {
-		if(requestedUrl != content.Url) {
+		if(content != null && requestedUrl != content.Url) {
 			return;
 		}
 		// Delivering the same content again does nothing, because content equality is by Url.

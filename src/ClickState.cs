@@ -377,18 +377,19 @@ internal sealed partial class ClickState : AdSpaceStatus
 
     internal bool CanFire (float updateTime)
     {
-        return updateTime - lastProgress >= AdConfig.TrackingInterval;
+        return updateTime - progress >= AdConfig.TrackingInterval;
     }
     #endregion
 
     #region SEND LEAD
     /// <summary>
     /// Only the first lead response is used. The callback is cleared only after it runs, so
-    /// RequestLead refuses new leads while it is still set.
+    /// RequestLead refuses new leads while it is still set. A lead that failed or got no answer
+    /// calls it with false.
     /// </summary>
     private void OnLeadResponse (SendQueue<LeadResponse>.SendingResponse result, ulong id)
     {
-        if ((ReportCode)result.errorCode == ReportCode.NETWORK_OK)
+        if (result != null && (ReportCode)result.errorCode == ReportCode.NETWORK_OK)
         {
             if (result.data.Length > 0)
             {
@@ -408,9 +409,14 @@ internal sealed partial class ClickState : AdSpaceStatus
             }
 
         }
-        else
+        else if (result != null)
         {
             Logger.LogWarning("Lead-Error: " + result.errorMessage + " (" + result.errorCode + ")");
+        }
+        if (LeadCallback() != null)
+        {
+            LeadCallback().Invoke(false);
+            LeadCallback(null);
         }
     }
 

@@ -47,7 +47,8 @@ internal sealed class PageNavigator
 
 	/// <summary>
 	/// When the current page is ready to leave, it exits with the incoming page, and the incoming
-	/// page enters with the outgoing one. Afterwards the current page updates every tick.
+	/// page enters with the outgoing one; until then the incoming page stays pending. Afterwards
+	/// the current page updates every tick.
 	/// </summary>
 	internal void Advance(float deltaTime)
 	{
@@ -61,6 +62,7 @@ internal sealed class PageNavigator
 					previous = current;
 					current = pending;
 					current.Attach(previous);
+					pending = null;
 				}
 			}
 			else
@@ -70,8 +72,8 @@ internal sealed class PageNavigator
 				previous = current;
 				current = pending;
 				current.Attach(null);
+				pending = null;
 			}
-			pending = null;
 		}
 
 		if (current != null)

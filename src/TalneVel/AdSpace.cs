@@ -328,8 +328,7 @@ namespace TalneVel
         public bool RemoveAdContentOnDestroy
         {
             get { return RemoveContentOnDestroy; }
-            // The setter always stores true, whatever value is assigned.
-            set { RemoveContentOnDestroy = true; }
+            set { RemoveContentOnDestroy = value; }
         }
 
         /**
@@ -559,13 +558,13 @@ namespace TalneVel
         internal void NotifyInitDone(bool success)
         {
             // The callback is copied first, so the one that is invoked is the one stored at the
-            // time of the call.
+            // time of the call. It is cleared before it runs, so one it stores itself stays.
             InitDoneCallback tmpDone = this.InitDoneCallback;
             if (tmpDone != null)
             {
-                tmpDone(success);
                 // Let's not keep this as a hook
                 this.InitDoneCallback = null;
+                tmpDone(success);
             }
         }
 

@@ -122,10 +122,10 @@ namespace TalneVel
         {
             if(adSpaceContentData != null)
             {
-                // Content without a texture keeps the previous asset but still becomes the current
-                // content. The 'as' cast yields null for non-Texture2D content.
-                if (adSpaceContentData.Texture2 != null)
-                  _guiAsset = adSpaceContentData.Texture2 as Texture2D;
+                // Content without a Texture2D keeps the previous asset but still becomes the
+                // current content.
+                if (adSpaceContentData.Texture2 is Texture2D)
+                  _guiAsset = (Texture2D)adSpaceContentData.Texture2;
 
                 CurrentContent = adSpaceContentData;
             }

@@ -281,8 +281,8 @@ namespace TalneVel
             Vector2 uvStartPoint, uvEndPoint, uvCornerPoint;
             Vector3 mxStartPoint, mxEndPoint, mxCornerPoint;
 
-            // select triangle vertex
-            if (distA > distB && distA > distC)
+            // select the triangle vertex farthest from the sample point; on a tie the first
+            if (distA >= distB && distA >= distC)
             {
                 // triangle vertices in 2D
                 uvStartPoint = a.Triangle2D.FirstVertex;
@@ -294,7 +294,7 @@ namespace TalneVel
                 mxEndPoint = a.Triangle3D.VertexB;
                 mxCornerPoint = a.Triangle3D.VertexC;
             }
-            else if (distB > distA && distB > distC)
+            else if (distB >= distA && distB >= distC)
             {
                 // triangle vertices in 2D
                 uvStartPoint = a.Triangle2D.SecondVertex;

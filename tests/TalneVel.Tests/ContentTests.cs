@@ -14,16 +14,25 @@ public class ContentTests
 	public void AGameSpaceShowsItsAdOnItsMaterial()
 	{
 		Scene scene = Sdk.Start();
-		bool? done = null;
-		scene.Billboard.GetAdSpace.InitDoneCallback = ok => done = ok;
-		Assert.True(Sdk.Ready(scene.Billboard));
+		AdSpace space = scene.Billboard.GetAdSpace;
+		bool? done = null, again = null;
+		// A restart from the callback keeps the callback it hands in.
+		space.InitDoneCallback = ok => { done = ok; space.Restart(b => again = b); };
+		Assert.True(Scene.RunUntil(() => again != null));
 		Assert.True(done);
+		Assert.True(again);
 		Material material = scene.Billboard.GetComponent<Renderer>().materials[0];
 		Texture2D texture = (Texture2D)material.GetTexture(scene.Billboard.shaderPropertyTextureName);
 		Assert.Equal(512, texture.width);
 		Assert.Equal(256, texture.height);
 		Assert.Equal(new Vector2(300f / 512f, 250f / 256f), material.GetTextureScale(scene.Billboard.shaderPropertyTextureName));
 		Assert.Equal(new Color32(255, 0, 0, 255), texture.GetPixel32(10, 240));
+
+		// A space set to keep its content leaves it in memory when it is destroyed.
+		AdContent content = space.CurrentContent;
+		space.RemoveAdContentOnDestroy = false;
+		space.OnDestroy();
+		Assert.Equal(AdContent.ContentStatus.READY, content.GetStatus());
 	}
 
 	[Fact]

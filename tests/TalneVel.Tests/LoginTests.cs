@@ -106,5 +106,11 @@ public class LoginTests
 		Assert.NotEqual(first, queue.Enqueue(new LeadRequest(), server.BaseUrl + "/lead", callback));
 		Assert.True(Scene.RunUntil(() => { AdScheduler.UpdateSessions(Time.time); return answered.Count > 0; }, 30f));
 		Assert.Equal(new List<ulong> { first }, answered);
+
+		// An answer that is no JSON reaches the callback as a failed one.
+		bool failed = false;
+		queue.Enqueue(new LeadRequest(), server.BaseUrl + "/match/1", (response, id) => failed = response == null);
+		queue.Flush(2f);
+		Assert.True(Scene.RunUntil(() => { AdScheduler.UpdateSessions(Time.time); return failed; }, 30f));
 	}
 }

@@ -102,6 +102,8 @@ public class TrackingTests
 	public void LeadsAreTakenOnlyForActionContent()
 	{
 		Scene scene = Sdk.Start();
+		// No contacts that would log in again after the sessions expire below.
+		scene.Billboard.gameObject.active = false;
 		Assert.True(Sdk.Ready(scene.Shop, scene.Menu));
 		bool? shop = null, menu = null;
 		scene.Menu.GetAdSpace.CreateLead(ok => menu = ok);
@@ -110,6 +112,14 @@ public class TrackingTests
 		Assert.True(Scene.RunUntil(() => shop != null, 20f));
 		Assert.True(shop);
 		Assert.Equal(1, AdManager.AdContactCountSession);
+
+		// A lead the server refuses is answered false.
+		server.ExpireSessions();
+		Scene.RunUntil(() => false, 1.5f);
+		shop = null;
+		scene.Shop.GetAdSpace.CreateLead(ok => shop = ok);
+		Assert.True(Scene.RunUntil(() => shop != null, 20f));
+		Assert.False(shop);
 	}
 
 	/// <summary>A space in the Billboard's place whose contacts the server answers with an error code.</summary>

@@ -136,9 +136,16 @@ namespace TalneVel.Utils
 				}
 				catch(Exception e) 
 				{
-					// If decoding throws, the session stays in the mapping and its callbacks are
-					// never called.
+					// A response that does not decode is answered as a failed one; callbacks that
+					// were already called are not called again.
 					Logger.LogError(e.Message+"\n Response: "+responseString);
+					PendingRequest pendingRequest;
+					if (_requestSendCompleteMapping.TryGetValue(web, out pendingRequest)) {
+						_requestSendCompleteMapping.Remove(web);
+						if (sendResponse == null && pendingRequest != null) {
+							pendingRequest.Callback(null, pendingRequest.RequestId);
+						}
+					}
 				}
 			}
 	        else 
