@@ -426,7 +426,7 @@ internal sealed partial class GifDecoder : IContentSink
         // seek back to last available position if end of file reached.
         if( currentByte == GifBlockType.End || this.stream.Position == this.stream.Length )
         {
-            if( reqFrame < 0 || (reqFrame > 0 && currentFrame > reqFrame) )
+            if( reqFrame < 0 || (reqFrame > 0 && currentFrame >= reqFrame) )
             {
                 lastFrame = true;
                 return -1;
@@ -955,7 +955,7 @@ internal sealed class Triangle
 	
 	public override bool Equals (object obj)
 	{
-		return this == (Triangle)obj;
+		return obj is Triangle && this == (Triangle)obj;
 	}
 	
 	public override int GetHashCode()
@@ -1035,6 +1035,7 @@ internal sealed class Triangle
 
 	public static bool operator == ( Triangle a, Triangle b )
 	{
+		if( (object)a == null || (object)b == null ) return (object)a == (object)b;
 		return (a.FirstVertex == b.FirstVertex) && (a.SecondVertex == b.SecondVertex) && (a.ThirdVertex == b.ThirdVertex);
 	}
 	
@@ -1174,22 +1175,23 @@ internal sealed class PngDecoder : IContentSink
 				Color color = colors[row*tex.width+col];
 				if( imi.Indexed )
 				{
+					// Palette entries are 8-bit, whatever the index depth.
 					int channels = rgb.Length/Width;
 					if( channels == 1 || channels == 2 )
 					{
-						color.r = rgb[col*channels]/(float)((1<<imi.BitDepth)-1);
-						color.g = rgb[col*channels]/(float)((1<<imi.BitDepth)-1);
-						color.b = rgb[col*channels]/(float)((1<<imi.BitDepth)-1);
+						color.r = rgb[col*channels]/255f;
+						color.g = rgb[col*channels]/255f;
+						color.b = rgb[col*channels]/255f;
 					}
 					else
 					{
-						color.r = rgb[col*channels]/(float)((1<<imi.BitDepth)-1);
-						color.g = rgb[col*channels+1]/(float)((1<<imi.BitDepth)-1);
-						color.b = rgb[col*channels+2]/(float)((1<<imi.BitDepth)-1);
+						color.r = rgb[col*channels]/255f;
+						color.g = rgb[col*channels+1]/255f;
+						color.b = rgb[col*channels+2]/255f;
 					}
 					if( channels == 2 || channels == 4 )
 					{
-						color.a = rgb[col*channels+channels-1]/(float)((1<<imi.BitDepth)-1);
+						color.a = rgb[col*channels+channels-1]/255f;
 					}
 					else
 					{

@@ -23,6 +23,11 @@ static class RayUtility {
 			{
 				num8 = num3 / num5;
 			}
+			else
+			{
+				// opposite directions: the lines are parallel too
+				return false;
+			}
 			closestPoint = ray2.origin + (num8 * ray2.direction);
 			return true;
 		}

@@ -16,7 +16,7 @@ internal sealed class ScreenCircle
 
     internal float Circumference()
     {
-        return Mathf.PI * Radius;
+        return 2f * Mathf.PI * Radius;
     }
 
     /// <summary>

@@ -24,6 +24,15 @@ public class DecoderTests
 		Assert.Equal(new Color32(0, 0, 255, 255), texture.GetPixel32(0, 0));
 		Assert.Equal(new Color32(255, 0, 0, 255), texture.GetPixel32(299, 249));
 		Assert.False(png.HasMore);
+
+		// A 2 x 1 PNG of 2-bit palette indices 0 and 1; the palette's entries are 8-bit.
+		AdContent.ImageFormat type;
+		IContentSink indexed = DecoderFactory.CreateDecoder(".png", out type);
+		Assert.True(indexed.SaveStream(new MemoryStream(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABAgMAAACJTJcZAAAABlBMVEX/AAAzZpnd+q4LAAAACklEQVR4nGMQAAAAEgARpVbHTgAAAABJRU5ErkJggg=="))));
+		texture = new Texture2D(2, 1);
+		indexed.Save(texture);
+		Assert.Equal(new Color32(255, 0, 0, 255), texture.GetPixel32(0, 0));
+		Assert.Equal(new Color32(51, 102, 153, 255), texture.GetPixel32(1, 0));
 	}
 
 	[Fact]

@@ -18,6 +18,16 @@ public class GeometryTests
 	}
 
 	[Fact]
+	public void RaysMeetUnlessTheirLinesAreParallel()
+	{
+		Vector3 meet;
+		Assert.True(RayUtility.Intersect(new Ray(new Vector3(0, 0, 0), new Vector3(1, 1, 0)), new Ray(new Vector3(4, 0, 0), new Vector3(-1, 1, 0)), out meet));
+		Assert.True(meet == new Vector3(2, 2, 0));
+		Assert.False(RayUtility.Intersect(new Ray(new Vector3(0, 0, 0), Vector3.right), new Ray(new Vector3(0, 1, 0), Vector3.right), out meet));
+		Assert.False(RayUtility.Intersect(new Ray(new Vector3(0, 0, 0), Vector3.right), new Ray(new Vector3(5, 1, 0), new Vector3(-1, 0, 0)), out meet));
+	}
+
+	[Fact]
 	public void ClipByFrustumPlanesKeepsWhatTheCameraSees()
 	{
 		EngineLoop.Reset();
