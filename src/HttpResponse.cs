@@ -59,9 +59,9 @@ internal sealed class HttpResponse: RequestBase
       {
          try
          {
-            // An absolute location parses directly; a relative one throws here and is resolved
-            // against redirectUri in the catch.
-            location = new Uri(Headers()[StringTable.Get(-660582270)]).AbsoluteUri;
+            // An absolute location parses directly; a relative one, a root-relative path too,
+            // throws here and is resolved against redirectUri in the catch.
+            location = new Uri(Headers()[StringTable.Get(-660582270)], UriKind.RelativeOrAbsolute).AbsoluteUri;
          }
          catch
          {

@@ -75,7 +75,7 @@ internal sealed class SocketConnection
 
    /// <summary>
    /// The event is set before EndConnect, so a failed connect still wakes Connect, which then sees
-   /// the socket unconnected.
+   /// the socket unconnected. The failure itself is not thrown on the callback's thread.
    /// </summary>
    internal void OnConnected(System.IAsyncResult result)
    {
@@ -85,24 +85,31 @@ internal sealed class SocketConnection
       Socket client = (Socket)result.AsyncState;
 
       // 完成连接请求
-      client.EndConnect(result);
+      try
+      {
+         client.EndConnect(result);
+      }
+      catch(Exception)
+      {
+      }
    }
 
    internal void Connect()
    {
-      // 实例化套接字(IP4寻址协议,流式socket方式,TCP协议)
-      socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-
       // 远程节点
       // 创建了一个 IPEndPoint 实例用以标示这个远程节点
       // 需要提供节点的 IP 地址和端口号
       IPEndPoint endPoint = new IPEndPoint(Dns.GetHostEntry(EffectiveUri().Host).AddressList[0], EffectiveUri().Port);
+
+      // 实例化套接字(节点的寻址协议,流式socket方式,TCP协议)
+      socket = new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 
       // 设置套接字选项
       socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, timeout);
       socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, timeout);
 
       // 开始连接请求
+      connectDone.Reset();
       socket.BeginConnect(endPoint, new AsyncCallback(OnConnected), socket);
 
       // 阻塞当前线程
@@ -410,9 +417,9 @@ internal sealed class SocketConnection
          int length = ResponseReader.ReadHeaderInt(response.Headers());
 
          UploadPart part = new UploadPart();
-         // With no positive length header, at most one 10240-byte read is requested, so a longer
-         // body is cut short.
-         List<byte> data = ReadBytes(length > 0 ? length : 10240);
+         // A zero length header means an empty body. With no length header, at most one
+         // 10240-byte read is requested, so a longer body is cut short.
+         List<byte> data = length > 0 || response.Headers()["Content-Length"] == null ? ReadBytes(length > 0 ? length : 10240) : new List<byte>();
 
          part.WriteData(data.ToArray());
          // The recorded length is the number of bytes actually received, not the header value.

@@ -24,7 +24,7 @@ sealed internal class WwwRequestJob: ChannelBase
 	#region ChannelBase
 	/// <summary>
 	/// The response is built once, on the first call after completion, and then served from the
-	/// cache.
+	/// cache until the next Start.
 	/// </summary>
 	public override HttpResponse CurrentResponse()
 	{
@@ -81,6 +81,7 @@ sealed internal class WwwRequestJob: ChannelBase
 		this.prefetchMode = prefetchMode;
 		this.dataCollection = dataCollection;
 		this.headerCollection = headerCollection;
+		this.resCache = null;
 
 		if (prefetchMode == AdSession.AdFormat2.GET)
 		{
