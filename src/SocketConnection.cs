@@ -419,7 +419,7 @@ internal sealed class SocketConnection
          UploadPart part = new UploadPart();
          // A zero length header means an empty body. With no length header, at most one
          // 10240-byte read is requested, so a longer body is cut short.
-         List<byte> data = length > 0 || response.Headers()["Content-Length"] == null ? ReadBytes(length > 0 ? length : 10240) : new List<byte>();
+         List<byte> data = length == 0 && response.Headers()["Content-Length"] != null ? new List<byte>() : ReadBytes(length > 0 ? length : 10240);
 
          part.WriteData(data.ToArray());
          // The recorded length is the number of bytes actually received, not the header value.
