@@ -262,7 +262,7 @@ internal sealed partial class AdContent : IDisposable
 			Fail(response == null ? 0 : response.StatusCode(), "download failed");
 			return;
 		}
-		Bytes = ((RequestBase)response).Body().GetBytes();
+		Bytes = response.Body().GetBytes();
 		Stream stream = new MemoryStream(Bytes);
 		if(LocalPath != string.Empty) {
 			// A cached content keeps its file open while it lives; Dispose deletes it.

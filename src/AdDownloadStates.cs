@@ -117,7 +117,7 @@ internal sealed class LoginRequest : AdSpaceStatus
 		HttpResponse response = session.GetResponse();
 		try {
 			if(!session.HasFailed() && response != null && response.StatusCode() == 200) {
-				LoginResponse reply = LitJson.JsonMapper.ToObject<LoginResponse>(ResponseReader.DecodeText(((RequestBase)response).Body()));
+				LoginResponse reply = LitJson.JsonMapper.ToObject<LoginResponse>(ResponseReader.DecodeText(response.Body()));
 				if((ReportCode)reply.errorCode == ReportCode.NETWORK_OK) {
 					byte[] data = Convert.FromBase64String(reply.data);
 					string json = System.Text.Encoding.UTF8.GetString(cipher.CreateDecryptor().TransformFinalBlock(data, 0, data.Length));
@@ -245,7 +245,7 @@ internal sealed partial class LoggedOutState : AdSpaceStatus
 		idleMode = isAttached ? IdleMode.IDLE : IdleMode.NONE;
 		HttpResponse response = session.GetResponse();
 		if(isAttached && !session.HasFailed() && response != null && response.StatusCode() == 200) {
-			PingResponse reply = LitJson.JsonMapper.ToObject<PingResponse>(ResponseReader.DecodeText(((RequestBase)response).Body()));
+			PingResponse reply = LitJson.JsonMapper.ToObject<PingResponse>(ResponseReader.DecodeText(response.Body()));
 			if(ReportHelper.IsCodeFour(reply.errorCode)) {
 				AdManager.RetryLogin();
 			}

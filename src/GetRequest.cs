@@ -21,7 +21,6 @@ internal sealed class GetRequest: UriRequest
 
    static readonly string method = StringTable.Get(-660580545);
 
-   [System.Runtime.CompilerServices.SpecialName]
    internal override string Method()
    {
       return method;

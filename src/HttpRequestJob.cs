@@ -109,15 +109,14 @@ sealed internal class HttpRequestJob: ChannelBase
 			// With no fields, no body is attached and the POST goes out empty.
 			if (nvpList.Count > 0)
 			{
-				FormBody http_content = new FormBody(nvpList, Encoding.UTF8);
-				this.http.Request().Body(http_content);
+				this.http.Request().Body(new FormBody(nvpList, Encoding.UTF8));
 			}
 		}
 		
 		if (headerCollection != null)
 		{
 			// additional user specified headers
-			((NameValueCollection)((RequestBase)this.http.Request()).Headers()).Add(headerCollection);
+			this.http.Request().Headers().Add(headerCollection);
 		}
 		
 		// The send runs on the thread pool. Start returns at once, and callers poll IsDone().

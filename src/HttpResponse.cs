@@ -36,13 +36,11 @@ internal sealed class HttpResponse: RequestBase
       redirectUri = value;
    }
 
-   [System.Runtime.CompilerServices.SpecialName]
    internal override IStoredRecord Body()
    {
       return body;
    }
 
-   [System.Runtime.CompilerServices.SpecialName]
    internal override void Body(IStoredRecord value)
    {
       body = value;

@@ -23,7 +23,6 @@ internal sealed class PostRequest: UriRequest
 
    static readonly string method = StringTable.Get(-660580515);
 
-   [System.Runtime.CompilerServices.SpecialName]
    internal override string Method()
    {
       return method;
@@ -48,25 +47,21 @@ internal sealed class PostRequest: UriRequest
       return Method() + StringTable.Get(-660580539) + path + StringTable.Get(-660580531);
    }
 
-   [System.Runtime.CompilerServices.SpecialName]
    internal override IStoredRecord Body()
    {
       return body;
    }
 
-   [System.Runtime.CompilerServices.SpecialName]
    internal override void Body(IStoredRecord value)
    {
       body = value;
    }
 
-   [System.Runtime.CompilerServices.SpecialName]
    internal override bool HasBody()
    {
       return true;
    }
 
-   [System.Runtime.CompilerServices.SpecialName]
    internal override WebHeaderCollection Headers()
    {
       // Reading Headers() writes into the collection, filling only empty or missing values so
@@ -88,13 +83,11 @@ internal sealed class PostRequest: UriRequest
       return base.Headers();
    }
 
-   [System.Runtime.CompilerServices.SpecialName]
    internal override void Headers(WebHeaderCollection value)
    {
       base.Headers(value);
    }
 
-   [System.Runtime.CompilerServices.SpecialName]
    internal override bool ExpectsContinue()
    {
       // True only for an exact, case-sensitive match of the expect header value.

@@ -225,7 +225,7 @@ internal sealed class SocketConnection
             if(interim.StatusCode() != 100)
             {
                // 不允许
-               throw new HttpStatusException(interim.StatusCode(), ((object)request.Uri().AbsoluteUri).ToString());
+               throw new HttpStatusException(interim.StatusCode(), request.Uri().AbsoluteUri);
             }
          }
       }

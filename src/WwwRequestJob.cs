@@ -145,9 +145,9 @@ sealed internal class WwwRequestJob: ChannelBase
 
 	private HttpResponse GetHttpResponse()
 	{
-		HttpResponse resCache = new HttpResponse();
+		HttpResponse response = new HttpResponse();
 		
-		resCache.RedirectUri(new System.Uri (this.prefetchHost));
+		response.RedirectUri(new System.Uri (this.prefetchHost));
 		
 		try
 		{
@@ -155,39 +155,37 @@ sealed internal class WwwRequestJob: ChannelBase
 			{
 				Logger.LogError(www.error);
 				// 666 is this job's failure marker, not a status a server returned.
-				resCache.StatusCode(666);
+				response.StatusCode(666);
 			}
 			else
 			{
-				resCache.Headers(new System.Net.WebHeaderCollection());
+				response.Headers(new System.Net.WebHeaderCollection());
 				
 				// Headers are copied before the body, because the content type is read from them.
 				foreach (System.Collections.Generic.KeyValuePair<string,string> pair in www.responseHeaders)
 				{
-					((System.Collections.Specialized.NameValueCollection)((RequestBase)resCache).Headers()).Add(pair.Key, pair.Value);
+					response.Headers().Add(pair.Key, pair.Value);
 				}
 				
-			{
-				UploadPart http_content = new UploadPart();
-				http_content.WriteData(www.bytes);
-				http_content.WriteLength((long)www.size);
-				http_content.WriteContentType(ResponseReader.ReadHeaderText(((RequestBase)resCache).Headers()));
+				UploadPart body = new UploadPart();
+				body.WriteData(www.bytes);
+				body.WriteLength(www.size);
+				body.WriteContentType(ResponseReader.ReadHeaderText(response.Headers()));
 				
-				resCache.Body(http_content);
+				response.Body(body);
 				
 				// Any transfer without a www error is reported as 200.
-				resCache.StatusCode(200);
-			}
+				response.StatusCode(200);
 			}
 		}
 		catch (System.Exception e)
 		{
 			Logger.LogError(StringTable.Get(-660581470) + e.Message);
 
-			resCache.StatusCode(666);
+			response.StatusCode(666);
 		}
 		
-		return resCache;
+		return response;
 	}
 	#endregion ChannelBase
 }

@@ -126,7 +126,7 @@ namespace TalneVel.Utils
 				SendingResponse sendResponse = null;
 				try 
 				{
-					responseString = ResponseReader.DecodeText(((RequestBase)response).Body());
+					responseString = ResponseReader.DecodeText(response.Body());
 					sendResponse = JsonMapper.ToObject<SendingResponse>(responseString);
 					PendingRequest pendingRequest = _requestSendCompleteMapping[web];
 					if (pendingRequest != null) {
