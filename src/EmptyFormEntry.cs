@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// A part that adds no bytes.
 /// </summary>
-internal sealed class EmptyFormEntry : ITextEncoder
+internal sealed class EmptyFormEntry : IFormEntry
 {
     public EmptyFormEntry()
     {
@@ -13,7 +13,7 @@ internal sealed class EmptyFormEntry : ITextEncoder
     /// Returns null, which makes the AddRange call in MultipartBuilder.ReadData throw if this entry
     /// is added there.
     /// </summary>
-    byte[] ITextEncoder.ToAsciiBytes( string boundary )
+    byte[] IFormEntry.ToBytes( string boundary )
     {
         return null;
     }

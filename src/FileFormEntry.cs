@@ -6,7 +6,7 @@ using System.Text;
 /// <summary>
 /// A multipart field whose body is the bytes of a file. It is read fully when constructed.
 /// </summary>
-internal sealed class FileFormEntry : ITextEncoder
+internal sealed class FileFormEntry : IFormEntry
 {
     private string name;
     private string value;
@@ -38,7 +38,7 @@ internal sealed class FileFormEntry : ITextEncoder
         }
     }
 
-    byte[] ITextEncoder.ToAsciiBytes( string boundary )
+    byte[] IFormEntry.ToBytes( string boundary )
     {
         return this.BuildBytes( boundary );
     }

@@ -5,10 +5,9 @@ using TalneVel.Http;
 
 /// <summary>
 /// Form-encoded request body whose bytes are built once in the constructor, so later changes to the
-/// pair list are not reflected. The IStoredRecord members map onto this body: name is the content
-/// type, label is Name(), timestamp is the content length and the flag is chunking.
+/// pair list are not reflected.
 /// </summary>
-internal sealed class FormBody: IStoredRecord
+internal sealed class FormBody: IHttpBody
 {
    Encoding encoding;
    List<NameValuePair> pairs;
@@ -27,71 +26,70 @@ internal sealed class FormBody: IStoredRecord
       content = this.encoding.GetBytes(builder.ToString());
    }
 
-   string IStoredRecord.GetName()
+   string IHttpBody.GetName()
    {
-      return ContentType();
+      return Name();
    }
 
    /// <summary>
    /// Setters through the interface are ignored; the body is read-only after construction.
    /// </summary>
-   void IStoredRecord.SetName(string value)
+   void IHttpBody.SetName(string value)
    {
    }
 
-   string IStoredRecord.GetLabel()
+   string IHttpBody.GetContentType()
    {
-      return Name();
+      return ContentType();
    }
 
-   void IStoredRecord.SetLabel(string value)
+   void IHttpBody.SetContentType(string value)
    {
    }
 
-   byte[] IStoredRecord.GetBytes()
+   byte[] IHttpBody.GetBytes()
    {
       return Content();
    }
 
-   void IStoredRecord.SetBytes(byte[] value)
+   void IHttpBody.SetBytes(byte[] value)
    {
    }
 
-   long IStoredRecord.GetTimestamp()
+   long IHttpBody.GetLength()
    {
-      // The timestamp slot carries the content length, which PostRequest reads to fill its length
-      // header.
+      // PostRequest reads the length to fill its length header.
       return ContentLength();
    }
 
-   void IStoredRecord.SetTimestamp(long value)
+   void IHttpBody.SetLength(long value)
    {
    }
 
-   bool IStoredRecord.GetFlag()
+   bool IHttpBody.IsFile()
    {
-      return IsChunked();
+      return IsFile();
    }
 
-   void IStoredRecord.SetFlag(bool value)
-   {
-   }
-
-   internal string ContentType()
-   {
-      return null;
-   }
-
-   internal void ContentType(string value)
+   void IHttpBody.SetIsFile(bool value)
    {
    }
 
    internal string Name()
    {
-      return StringTable.Get(-660585771);
+      return null;
    }
 
    internal void Name(string value)
+   {
+   }
+
+   internal string ContentType()
+   {
+      return StringTable.Get(-660585771);
+   }
+
+   internal void ContentType(string value)
    {
    }
 
@@ -121,12 +119,12 @@ internal sealed class FormBody: IStoredRecord
    {
    }
 
-   internal bool IsChunked()
+   internal bool IsFile()
    {
       return false;
    }
 
-   internal void IsChunked(bool value)
+   internal void IsFile(bool value)
    {
    }
 }

@@ -10,7 +10,7 @@ internal sealed class HttpResponse: RequestBase
 {
    int statusCode = 0;
    System.Uri redirectUri = null;
-   IStoredRecord body = null;
+   IHttpBody body = null;
 
    internal HttpResponse()
    {
@@ -36,12 +36,12 @@ internal sealed class HttpResponse: RequestBase
       redirectUri = value;
    }
 
-   internal override IStoredRecord Body()
+   internal override IHttpBody Body()
    {
       return body;
    }
 
-   internal override void Body(IStoredRecord value)
+   internal override void Body(IHttpBody value)
    {
       body = value;
    }

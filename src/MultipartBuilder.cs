@@ -7,66 +7,66 @@ using UnityEngine;
 using LitJson;
 
 /// <summary>
-/// Builds a multipart/form-data body from its entries. The IStoredRecord setters do nothing, so the
-/// record can only be read.
+/// Builds a multipart/form-data body from its entries. The IHttpBody setters do nothing, so the
+/// body can only be read.
 /// </summary>
-internal sealed class MultipartBuilder : IStoredRecord
+internal sealed class MultipartBuilder : IHttpBody
 {
     private static string boundaryChars = "-_1234567890abcdefghijklmnopqrstuvwxyz";
-    private List<ITextEncoder> entries = new List<ITextEncoder>();
+    private List<IFormEntry> entries = new List<IFormEntry>();
     private string boundary;
 
     internal MultipartBuilder() { GenerateBoundary(); }
 
-    #region IStoredRecord Members
+    #region IHttpBody Members
 
-    string IStoredRecord.GetName()
+    string IHttpBody.GetName()
     {
         return this.ReadFileName();
     }
 
-    void IStoredRecord.SetName( string value )
+    void IHttpBody.SetName( string value )
     {
     }
 
-    string IStoredRecord.GetLabel()
+    string IHttpBody.GetContentType()
     {
         return this.ReadContentType();
     }
 
-    void IStoredRecord.SetLabel( string value )
+    void IHttpBody.SetContentType( string value )
     {
     }
 
-    byte[] IStoredRecord.GetBytes()
+    byte[] IHttpBody.GetBytes()
     {
         return this.ReadData();
     }
 
-    void IStoredRecord.SetBytes( byte[] value )
+    void IHttpBody.SetBytes( byte[] value )
     {
     }
 
-    long IStoredRecord.GetTimestamp()
+    long IHttpBody.GetLength()
     {
         return this.ReadLength();
     }
 
-    void IStoredRecord.SetTimestamp( long value )
+    void IHttpBody.SetLength( long value )
     {
     }
 
-    bool IStoredRecord.GetFlag()
+    bool IHttpBody.IsFile()
     {
         return this.ReadIsFile();
     }
 
-    void IStoredRecord.SetFlag( bool value )
+    void IHttpBody.SetIsFile( bool value )
     {
     }
     #endregion
 
-    internal void AddEntry( ITextEncoder value )
+    internal void AddEntry( IFormEntry value )
     {
         entries.Add( value );
     }
@@ -76,7 +76,7 @@ internal sealed class MultipartBuilder : IStoredRecord
         return null;
     }
 
-    internal void WriteFileName( string a )
+    internal void WriteFileName( string value )
     {
     }
 
@@ -86,7 +86,7 @@ internal sealed class MultipartBuilder : IStoredRecord
         return "multipart/form-data; boundary=" + boundary;
     }
 
-    internal void WriteContentType( string a )
+    internal void WriteContentType( string value )
     {
     }
 
@@ -97,17 +97,17 @@ internal sealed class MultipartBuilder : IStoredRecord
     internal byte[] ReadData()
     {
         List<byte> buf = new List<byte>();
-        foreach( ITextEncoder param in entries )
+        foreach( IFormEntry entry in entries )
         {
-            buf.AddRange( param.ToAsciiBytes( boundary ) );
+            buf.AddRange( entry.ToBytes( boundary ) );
         }
         if( entries.Count > 0 )
-            buf.AddRange( Encoding.ASCII.GetBytes( UrlHelper.WrapQuoted( boundary ) ) );
+            buf.AddRange( Encoding.ASCII.GetBytes( UrlHelper.BuildClosingBoundary( boundary ) ) );
 
         return buf.ToArray();
     }
 
-    internal void WriteData( byte[] a )
+    internal void WriteData( byte[] value )
     {
     }
 
@@ -119,7 +119,7 @@ internal sealed class MultipartBuilder : IStoredRecord
         return this.ReadData().Length;
     }
 
-    internal void WriteLength( long a )
+    internal void WriteLength( long value )
     {
     }
 
@@ -128,7 +128,7 @@ internal sealed class MultipartBuilder : IStoredRecord
         return false;
     }
 
-    internal void WriteIsFile( bool a )
+    internal void WriteIsFile( bool value )
     {
     }
 

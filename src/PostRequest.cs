@@ -9,7 +9,7 @@ using TalneVel.Http;
 /// </summary>
 internal sealed class PostRequest: UriRequest
 {
-   IStoredRecord body = null;
+   IHttpBody body = null;
 
    internal PostRequest()
    {
@@ -47,12 +47,12 @@ internal sealed class PostRequest: UriRequest
       return Method() + StringTable.Get(-660580539) + path + StringTable.Get(-660580531);
    }
 
-   internal override IStoredRecord Body()
+   internal override IHttpBody Body()
    {
       return body;
    }
 
-   internal override void Body(IStoredRecord value)
+   internal override void Body(IHttpBody value)
    {
       body = value;
    }
@@ -65,18 +65,18 @@ internal sealed class PostRequest: UriRequest
    internal override WebHeaderCollection Headers()
    {
       // Reading Headers() writes into the collection, filling only empty or missing values so
-      // values set by the caller win. The length comes from the body's GetTimestamp, and the type
-      // from GetLabel.
+      // values set by the caller win. The length comes from the body's GetLength, and the type
+      // from GetContentType.
       if(base.Headers() != null && body != null)
       {
          if(base.Headers()[StringTable.Get(-660586228)] == null || base.Headers()[StringTable.Get(-660586228)] == string.Empty)
          {
-            base.Headers()[StringTable.Get(-660586228)] = body.GetTimestamp().ToString();
+            base.Headers()[StringTable.Get(-660586228)] = body.GetLength().ToString();
          }
 
          if(base.Headers()[StringTable.Get(-660585985)] == null || base.Headers()[StringTable.Get(-660585985)] == string.Empty)
          {
-            base.Headers()[StringTable.Get(-660585985)] = body.GetLabel();
+            base.Headers()[StringTable.Get(-660585985)] = body.GetContentType();
          }
       }
 

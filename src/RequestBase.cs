@@ -34,12 +34,12 @@ internal abstract class RequestBase
       parameters = value;
    }
 
-   internal virtual IStoredRecord Body()
+   internal virtual IHttpBody Body()
    {
       return null;
    }
 
-   internal virtual void Body(IStoredRecord value)
+   internal virtual void Body(IHttpBody value)
    {
    }
 

@@ -13,14 +13,14 @@ internal sealed class ResponseReader
     }
 
     /// <summary>
-    /// The text is decoded with the encoding named by the record's label. A null record or null
+    /// The text is decoded with the encoding named by the body's content type. A null body or null
     /// bytes give an empty string.
     /// </summary>
-    internal static string DecodeText( IStoredRecord response )
+    internal static string DecodeText( IHttpBody response )
     {
         if( response != null && response.GetBytes() != null )
         {
-            Encoding enc = UrlHelper.GetEncoding( response.GetLabel() );
+            Encoding enc = UrlHelper.GetEncoding( response.GetContentType() );
             return enc.GetString( response.GetBytes() );
         }
         return string.Empty;

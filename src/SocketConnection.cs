@@ -181,7 +181,7 @@ internal sealed class SocketConnection
       }
    }
 
-   internal void SendRequestWithBody(UriRequest request, IStoredRecord body, bool expectContinue)
+   internal void SendRequestWithBody(UriRequest request, IHttpBody body, bool expectContinue)
    {
       // 检查是否拥有有效的远程连接
       if(IsConnected() == false)

@@ -8,7 +8,7 @@ using LitJson;
 /// <summary>
 /// A plain text form field.
 /// </summary>
-internal sealed class TextFormEntry : ITextEncoder
+internal sealed class TextFormEntry : IFormEntry
 {
     private Encoding encoding;
     private string name;
@@ -21,9 +21,8 @@ internal sealed class TextFormEntry : ITextEncoder
         this.value = value;
     }
 
-    byte[] ITextEncoder.ToAsciiBytes( string boundary )
+    byte[] IFormEntry.ToBytes( string boundary )
     {
-        // Encodes with the given encoding, despite the interface method's name.
         return this.encoding.GetBytes( UrlHelper.BuildPartHeader( name, value, boundary ) );
     }
 }

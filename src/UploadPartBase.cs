@@ -5,10 +5,9 @@ using UnityEngine;
 using LitJson;
 
 /// <summary>
-/// A stored upload part. The IStoredRecord methods map onto it this way: timestamp is the length,
-/// label is the content type, and name is the file name.
+/// A stored upload part. The IHttpBody methods map onto it this way: name is the file name.
 /// </summary>
-internal abstract class UploadPartBase : IStoredRecord
+internal abstract class UploadPartBase : IHttpBody
 {
     private byte[] data;
     private string fileName;
@@ -22,55 +21,55 @@ internal abstract class UploadPartBase : IStoredRecord
     protected UploadPartBase()
     {
     }
-    #region IStoredRecord Members
+    #region IHttpBody Members
 
-    byte[] IStoredRecord.GetBytes()
+    byte[] IHttpBody.GetBytes()
     {
         return this.ReadData();
     }
 
-    void IStoredRecord.SetBytes( byte[] value )
+    void IHttpBody.SetBytes( byte[] value )
     {
         this.WriteData( value );
     }
 
-    string IStoredRecord.GetName()
+    string IHttpBody.GetName()
     {
         return this.ReadFileName();
     }
 
-    void IStoredRecord.SetName( string value )
+    void IHttpBody.SetName( string value )
     {
         this.WriteFileName( value );
     }
 
-    long IStoredRecord.GetTimestamp()
+    long IHttpBody.GetLength()
     {
         return this.ReadLength();
     }
 
-    void IStoredRecord.SetTimestamp( long value )
+    void IHttpBody.SetLength( long value )
     {
         this.WriteLength( value );
     }
 
-    string IStoredRecord.GetLabel()
+    string IHttpBody.GetContentType()
     {
         return this.ReadContentType();
     }
 
-    void IStoredRecord.SetLabel( string value )
+    void IHttpBody.SetContentType( string value )
     {
         this.WriteContentType( value );
     }
 
 
-    bool IStoredRecord.GetFlag()
+    bool IHttpBody.IsFile()
     {
         return this.ReadIsFile();
     }
 
-    void IStoredRecord.SetFlag( bool value )
+    void IHttpBody.SetIsFile( bool value )
     {
         this.WriteIsFile( value );
     }
@@ -81,9 +80,9 @@ internal abstract class UploadPartBase : IStoredRecord
         return data;
     }
 
-    internal void WriteData( byte[] a )
+    internal void WriteData( byte[] value )
     {
-      data = a;
+      data = value;
     }
 
     internal string ReadFileName()
@@ -91,9 +90,9 @@ internal abstract class UploadPartBase : IStoredRecord
         return fileName;
     }
 
-    internal void WriteFileName( string a )
+    internal void WriteFileName( string value )
     {
-      fileName = a;
+      fileName = value;
     }
 
     internal long ReadLength()
@@ -101,9 +100,9 @@ internal abstract class UploadPartBase : IStoredRecord
         return length;
     }
 
-    internal void WriteLength( long a )
+    internal void WriteLength( long value )
     {
-      length = a;
+      length = value;
     }
 
     internal string ReadContentType()
@@ -111,9 +110,9 @@ internal abstract class UploadPartBase : IStoredRecord
         return contentType;
     }
 
-    internal void WriteContentType( string a )
+    internal void WriteContentType( string value )
     {
-      contentType = a;
+      contentType = value;
     }
 
 
@@ -122,9 +121,9 @@ internal abstract class UploadPartBase : IStoredRecord
         return isFile;
     }
 
-    internal void WriteIsFile( bool a )
+    internal void WriteIsFile( bool value )
     {
-      isFile = a;
+      isFile = value;
     }
 
 }

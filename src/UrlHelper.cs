@@ -133,7 +133,7 @@ internal sealed class UrlHelper
       return builder.ToString();
    }
 
-   internal static string WrapQuoted(string boundary)
+   internal static string BuildClosingBoundary(string boundary)
    {
       return StringTable.Get(-660581928) + boundary + StringTable.Get(-660582070);
    }

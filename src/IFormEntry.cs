@@ -1,0 +1,7 @@
+/// <summary>
+/// One entry of a multipart form: its bytes, boundary line included.
+/// </summary>
+internal interface IFormEntry
+{
+	byte[] ToBytes(string boundary);
+}

@@ -1,7 +1,0 @@
-/// <summary>
-/// Converts text into ASCII bytes.
-/// </summary>
-internal interface ITextEncoder
-{
-	byte[] ToAsciiBytes(string text);
-}
