@@ -248,7 +248,7 @@ internal sealed partial class AdContent : IDisposable
 		if(cacheable && Utility.GetCachePath() != string.Empty) {
 			LocalPath = Path.Combine(Utility.GetCachePath(), ((uint)Url.GetHashCode()).ToString("X8") + GetExtension());
 		}
-		AdSession.Create(Url, AdSession.AdFormat2.GET, new AdRequestCallback(OnDownloaded), null, null).Start();
+		AdSession.Create(Url, AdSession.RequestMethod.GET, new AdRequestCallback(OnDownloaded), null, null).Start();
 	}
 
 	private string GetExtension() {

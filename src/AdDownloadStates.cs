@@ -103,7 +103,7 @@ internal sealed class LoginRequest : AdSpaceStatus
 			System.Collections.Specialized.NameValueCollection form = new System.Collections.Specialized.NameValueCollection();
 			form[StringTable.Get(-660581876)] = login.ToJson();
 			Logger.LogInfo(stateName + " -> " + AdConfig.PendingMessage, AdManager.VerboseMode.VERBOSE_LEVEL_3);
-			AdSession.Create(AdConfig.PendingMessage, AdSession.AdFormat2.POST, new AdRequestCallback(OnLogin), form, null).Start();
+			AdSession.Create(AdConfig.PendingMessage, AdSession.RequestMethod.POST, new AdRequestCallback(OnLogin), form, null).Start();
 		}
 	}
 
@@ -234,7 +234,7 @@ internal sealed partial class LoggedOutState : AdSpaceStatus
 			elapsed = updateTime;
 			System.Collections.Specialized.NameValueCollection form = new System.Collections.Specialized.NameValueCollection();
 			form[StringTable.Get(-660584171)] = AdManager.GetPendingLoginId();
-			AdSession.Create(AdConfig.PingUrl, AdSession.AdFormat2.POST, new AdRequestCallback(OnPing), form, null).Start();
+			AdSession.Create(AdConfig.PingUrl, AdSession.RequestMethod.POST, new AdRequestCallback(OnPing), form, null).Start();
 		}
 	}
 
@@ -288,7 +288,7 @@ internal sealed class LoggedInState : AdSpaceStatus
 	internal override void Tick(float updateTime) {
 		if(!sending && !IsDone() && updateTime >= timer) {
 			sending = true;
-			AdSession.Create(payloads[index], AdSession.AdFormat2.GET, new AdRequestCallback(OnSent), null, null).Start();
+			AdSession.Create(payloads[index], AdSession.RequestMethod.GET, new AdRequestCallback(OnSent), null, null).Start();
 		}
 	}
 

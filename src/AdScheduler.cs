@@ -14,21 +14,21 @@ internal static class AdScheduler
         return suspended;
     }
 
-    internal static void SetSuspended( bool a )
+    internal static void SetSuspended( bool value )
     {
-        suspended = a;
+        suspended = value;
     }
 
     /// <summary>
     /// Walks the list backwards, so removing finished sessions does not skip the next one.
     /// </summary>
-    internal static void UpdateSessions( float delta )
+    internal static void UpdateSessions( float now )
     {
         int i = sessions.Count;
         while( i > 0 )
         {
             i--;
-            sessions[i].Tick( delta );
+            sessions[i].Tick( now );
             if( sessions[i].HasCompleted() )
             {
                 sessions.RemoveAt( i );
@@ -53,8 +53,8 @@ internal static class AdScheduler
         return new HttpRequestJob( true );
     }
 
-    internal static void Enqueue( AdSession a )
+    internal static void Enqueue( AdSession session )
     {
-        sessions.Add( a );
+        sessions.Add( session );
     }
 }

@@ -8,10 +8,10 @@ internal sealed partial class AdSession
     /// One ad request, with its own retries. It keeps its callback and the handler that is
     /// currently running it.
     /// </summary>
-    protected AdFormat2 Format;
-    protected string SlotId = string.Empty;
-    protected NameValueCollection QueryParams = null;
-    protected NameValueCollection FormParams = null;
+    protected RequestMethod Method;
+    protected string Url = string.Empty;
+    protected NameValueCollection Fields = null;
+    protected NameValueCollection Headers = null;
     protected HttpResponse Response = null;
     protected int Attempts = 0;
     protected static float RetryInterval = 10.0f;
@@ -26,7 +26,7 @@ internal sealed partial class AdSession
     /// <summary>
     /// The request method. POST comes first, so a default value sends the form.
     /// </summary>
-    internal enum AdFormat2
+    internal enum RequestMethod
     {
         POST,
         GET
@@ -37,14 +37,14 @@ internal sealed partial class AdSession
 
     }
 
-    internal string GetSlotId()
+    internal string GetUrl()
     {
-        return SlotId;
+        return Url;
     }
 
-    internal void SetSlotId( string a )
+    internal void SetUrl( string url )
     {
-        SlotId = a;
+        Url = url;
     }
 
     /// <summary>
@@ -72,9 +72,9 @@ internal sealed partial class AdSession
         return Attempts;
     }
 
-    internal void SetAttempts( int a )
+    internal void SetAttempts( int attempts )
     {
-        Attempts = a;
+        Attempts = attempts;
     }
 
     internal bool HasCompleted()
@@ -91,23 +91,22 @@ internal sealed partial class AdSession
     /// Builds a session without starting it. Start must be called to send the request and queue the
     /// session.
     /// </summary>
-    internal static AdSession Create( string a, AdFormat2 b, AdRequestCallback d, NameValueCollection e, NameValueCollection f )
+    internal static AdSession Create( string url, RequestMethod method, AdRequestCallback completed, NameValueCollection fields, NameValueCollection headers )
     {
-        AdSession x = new AdSession();
-        x.SetSlotId( a );
-        x.Format = b;
-        x.QueryParams = e;
-        x.FormParams = f;
-        x.Completed = d;
-        x.Handler = AdScheduler.CreateHandler();
-        return x;
+        AdSession session = new AdSession();
+        session.SetUrl( url );
+        session.Method = method;
+        session.Fields = fields;
+        session.Headers = headers;
+        session.Completed = completed;
+        session.Handler = AdScheduler.CreateHandler();
+        return session;
     }
 
     /// <summary>
-    /// Runs once per scheduler update. Despite its name, the parameter is compared against
-    /// Time.time-based LastAttemptTime, so it is used as the current time.
+    /// Runs once per scheduler update with the current time.
     /// </summary>
-    internal void Tick( float a )
+    internal void Tick( float now )
     {
         if( Handler.IsDone() == false )
             return;
@@ -127,15 +126,15 @@ internal sealed partial class AdSession
             {
                 AdScheduler.SetSuspended( true );
                 Handler = AdScheduler.CreateServerHandler();
-                Handler.Start( SlotId, Format, QueryParams, FormParams );
+                Handler.Start( Url, Method, Fields, Headers );
                 this.SetAttempts( GetAttempts() + 1 );
-                LastAttemptTime = a;
+                LastAttemptTime = now;
             }
-            else if( LastAttemptTime + RetryInterval <= a )
+            else if( LastAttemptTime + RetryInterval <= now )
             {
                 Handler.Cancel();
                 this.SetAttempts( GetAttempts() + 1 );
-                LastAttemptTime = a;
+                LastAttemptTime = now;
             }
         }
         else
@@ -156,7 +155,7 @@ internal sealed partial class AdSession
     {
         this.SetAttempts( 1 );
         LastAttemptTime = Time.time;
-        Handler.Start( SlotId, Format, QueryParams, FormParams );
+        Handler.Start( Url, Method, Fields, Headers );
         AdScheduler.Enqueue( this );
     }
 }

@@ -2,7 +2,7 @@ using System.Collections.Specialized;
 
 /// <summary>
 /// A request channel with an enabled flag fixed at construction. Subclasses track completion and
-/// whether the response was sent.
+/// errors.
 /// </summary>
 internal abstract class ChannelBase
 {
@@ -10,10 +10,10 @@ internal abstract class ChannelBase
 
    public abstract HttpResponse CurrentResponse();
    public abstract bool IsDone();
-   protected abstract void SetResponseSent(bool value);
+   protected abstract void SetDone(bool value);
    public abstract bool HasError();
-   protected abstract void SetDoneFlag(bool value);
-   public abstract void Start(string url, AdSession.AdFormat2 format, NameValueCollection query, NameValueCollection headers);
+   protected abstract void SetError(bool value);
+   public abstract void Start(string url, AdSession.RequestMethod method, NameValueCollection fields, NameValueCollection headers);
    public abstract void Cancel();
 
    public ChannelBase(bool enabled)

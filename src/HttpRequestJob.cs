@@ -21,11 +21,11 @@ sealed internal class HttpRequestJob: ChannelBase
 	/// <summary>
 	/// A new job reports not done and no error until a send finishes.
 	/// </summary>
-	public HttpRequestJob(bool flag): base(flag)
+	public HttpRequestJob(bool enabled): base(enabled)
 	{
 		this.http = new RedirectFollower();
-		this.SetResponseSent(false);
-		this.SetDoneFlag(false);
+		this.SetDone(false);
+		this.SetError(false);
 	}
 	
 	#region ChannelBase
@@ -48,11 +48,11 @@ sealed internal class HttpRequestJob: ChannelBase
 		}
 	}
 
-	protected override void SetResponseSent(bool isDone)
+	protected override void SetDone(bool value)
 	{
 		lock(this.thisLock)
 		{
-			this.isDone = isDone;
+			this.isDone = value;
 		}
 	}
 	
@@ -64,24 +64,24 @@ sealed internal class HttpRequestJob: ChannelBase
 		}
 	}
 
-	protected override void SetDoneFlag(bool isError)
+	protected override void SetError(bool value)
 	{
 		lock(this.thisLock)
 		{
-			this.isError = isError;
+			this.isError = value;
 		}
 	}
 
-	public override void Start(String host, AdSession.AdFormat2 prefetchMode, NameValueCollection dataCollection, NameValueCollection headerCollection)
+	public override void Start(string url, AdSession.RequestMethod method, NameValueCollection dataCollection, NameValueCollection headerCollection)
 	{
 		UriRequest request;
-		if (prefetchMode == AdSession.AdFormat2.GET)
+		if (method == AdSession.RequestMethod.GET)
 		{
-			request = new GetRequest(new Uri(host));
+			request = new GetRequest(new Uri(url));
 		}
 		else
 		{
-			request = new PostRequest(new Uri(host));
+			request = new PostRequest(new Uri(url));
 		}
 		this.http.Request(request);
 		
@@ -93,7 +93,7 @@ sealed internal class HttpRequestJob: ChannelBase
 			this.http.RequestUri(proxy.Address);
 		}
 
-		if (prefetchMode == AdSession.AdFormat2.POST)
+		if (method == AdSession.RequestMethod.POST)
 		{
 			List<TalneVel.Http.Common.NameValuePair> nvpList = new List<TalneVel.Http.Common.NameValuePair>();
 			
@@ -132,8 +132,8 @@ sealed internal class HttpRequestJob: ChannelBase
 		// retry
 		if (this.http.Request() != null)
 		{
-			this.SetResponseSent(false);
-			this.SetDoneFlag(false);
+			this.SetDone(false);
+			this.SetError(false);
 			
 			ThreadPool.QueueUserWorkItem(new WaitCallback(this.ProcessInBackground), this);
 
@@ -142,7 +142,7 @@ sealed internal class HttpRequestJob: ChannelBase
 		{
 			Logger.Enqueue(new Logger.LogMessage(StringTable.Get(-660582017), Logger.MessageKind.INFO, AdManager.VerboseMode.VERBOSE_LEVEL_3));
 			// With no request to resend, the job is marked done but not errored.
-			this.SetResponseSent(true);
+			this.SetDone(true);
 		}
 	}
 	
@@ -150,13 +150,13 @@ sealed internal class HttpRequestJob: ChannelBase
 	{
         try
         {
-            var network_policy_result = PrefetchSocketPolicy.CheckHostPolicyWithRetry(
+            PrefetchSocketPolicy.PrefetchResult policyResult = PrefetchSocketPolicy.CheckHostPolicyWithRetry(
                 this.http.Request().Uri().GetLeftPart(UriPartial.Authority), 3);
-            if (network_policy_result == PrefetchSocketPolicy.PrefetchResult.FAIL)
+            if (policyResult == PrefetchSocketPolicy.PrefetchResult.FAIL)
             {
                 Logger.Enqueue(new Logger.LogMessage(StringTable.Get(-660581727) + this.http.Request().Uri().Host, Logger.MessageKind.ERROR, AdManager.VerboseMode.VERBOSE_LEVEL_3));
-                this.SetDoneFlag(true);
-                this.SetResponseSent(true);
+                this.SetError(true);
+                this.SetDone(true);
             }
             else
             {
@@ -169,16 +169,16 @@ sealed internal class HttpRequestJob: ChannelBase
                     if (this.res.StatusCode() != 200)
                     {
                         Logger.Enqueue(new Logger.LogMessage(StringTable.Get(-660581674) + HttpStatusException.DescribeStatus(this.res.StatusCode()), Logger.MessageKind.ERROR, AdManager.VerboseMode.VERBOSE_LEVEL_3));
-                        this.SetDoneFlag(true);
+                        this.SetError(true);
                     }
                     
-                    this.SetResponseSent(true);
+                    this.SetDone(true);
                 }
                 else
                 {
                     Logger.Enqueue(new Logger.LogMessage(StringTable.Get(-660581661), Logger.MessageKind.ERROR, AdManager.VerboseMode.VERBOSE_LEVEL_3));
-                    this.SetDoneFlag(true);
-                    this.SetResponseSent(true);
+                    this.SetError(true);
+                    this.SetDone(true);
                 }
             }
         }
@@ -187,8 +187,8 @@ sealed internal class HttpRequestJob: ChannelBase
             // Every failure path sets both flags, so a poller never waits forever after an
             // exception.
             Logger.Enqueue(new Logger.LogMessage(StringTable.Get(-660581674) + e.Message + StringTable.Get(-660583336) + e.StackTrace, Logger.MessageKind.ERROR, AdManager.VerboseMode.VERBOSE_LEVEL_3));
-            this.SetDoneFlag(true);
-            this.SetResponseSent(true);
+            this.SetError(true);
+            this.SetDone(true);
         }
 	}
 	#endregion ChannelBase

@@ -63,6 +63,6 @@ sealed internal partial class ReportHelper
 		d[StringTable.Get(-660581876)] = LitJson.JsonMapper.ToJson(adobj);
 		d[StringTable.Get(-660584171)] = AdManager.PendingLoginId;
 		
-		AdSession.Create(AdConfig.ClientErrorUrl, AdSession.AdFormat2.POST, null, d, null).Start();
+		AdSession.Create(AdConfig.ClientErrorUrl, AdSession.RequestMethod.POST, null, d, null).Start();
 	}
 }

@@ -9,15 +9,15 @@ using TalneVel;
 sealed internal class WwwRequestJob: ChannelBase
 {	
 	private WWW www;
-	private string prefetchHost;
-	private AdSession.AdFormat2 prefetchMode;
+	private string url;
+	private AdSession.RequestMethod method;
 	private NameValueCollection dataCollection;
 	private NameValueCollection headerCollection;
 	private HttpResponse resCache = null;
 	private bool isErrorException = false;
 
 	
-	public WwwRequestJob(bool flag): base(flag)
+	public WwwRequestJob(bool enabled): base(enabled)
 	{
 	}
 	
@@ -46,7 +46,7 @@ sealed internal class WwwRequestJob: ChannelBase
 	/// <summary>
 	/// State comes from www, so both setters are intentionally empty.
 	/// </summary>
-	protected override void SetResponseSent(bool isDone)
+	protected override void SetDone(bool value)
 	{
 		// nothing
 	}
@@ -70,20 +70,20 @@ sealed internal class WwwRequestJob: ChannelBase
 		return result;
 	}
 
-	protected override void SetDoneFlag(bool isError)
+	protected override void SetError(bool value)
 	{
 		// nothing
 	}
 
-	public override void Start(string host, AdSession.AdFormat2 prefetchMode, NameValueCollection dataCollection, NameValueCollection headerCollection)
+	public override void Start(string url, AdSession.RequestMethod method, NameValueCollection dataCollection, NameValueCollection headerCollection)
 	{
-		this.prefetchHost = host;
-		this.prefetchMode = prefetchMode;
+		this.url = url;
+		this.method = method;
 		this.dataCollection = dataCollection;
 		this.headerCollection = headerCollection;
 		this.resCache = null;
 
-		if (prefetchMode == AdSession.AdFormat2.GET)
+		if (method == AdSession.RequestMethod.GET)
 		{
 			// WWW takes headers as a Hashtable, so the collection is copied key by key.
 			if (headerCollection != null && headerCollection.Count > 0)
@@ -95,29 +95,29 @@ sealed internal class WwwRequestJob: ChannelBase
 					headers[key] = headerCollection[key];
 				}
 				
-				this.www = new WWW(host, null, headers);
+				this.www = new WWW(url, null, headers);
 			}
 			else
 			{
-				this.www = new WWW(host);
+				this.www = new WWW(url);
 			}
 		}
 		else
 		{
-			WWWForm wf = new WWWForm();
+			WWWForm form = new WWWForm();
 			if (dataCollection != null)
 			{
 				foreach (string key in dataCollection)
 				{
-					wf.AddField(key, dataCollection[key]);
+					form.AddField(key, dataCollection[key]);
 				}
 			}
 			
 			if (headerCollection != null && headerCollection.Count > 0)
 			{
 				// The form's own headers are kept. User headers with the same key overwrite them.
-				Hashtable headers = wf.headers;
-				byte[] data = wf.data;
+				Hashtable headers = form.headers;
+				byte[] data = form.data;
 				
 				string[] keys = headerCollection.AllKeys;
 				foreach (string key in keys)
@@ -125,11 +125,11 @@ sealed internal class WwwRequestJob: ChannelBase
 					headers[key] = headerCollection[key];
 				}
 				
-				this.www = new WWW(host, data, headers);
+				this.www = new WWW(url, data, headers);
 			}
 			else
 			{
-				this.www = new WWW(host, wf);
+				this.www = new WWW(url, form);
 			}
 		}
 	}
@@ -139,7 +139,7 @@ sealed internal class WwwRequestJob: ChannelBase
 	/// </summary>
 	public override  void Cancel()
 	{
-		this.Start(this.prefetchHost, this.prefetchMode, this.dataCollection, this.headerCollection);
+		this.Start(this.url, this.method, this.dataCollection, this.headerCollection);
 	}
 
 
@@ -147,7 +147,7 @@ sealed internal class WwwRequestJob: ChannelBase
 	{
 		HttpResponse response = new HttpResponse();
 		
-		response.RedirectUri(new System.Uri (this.prefetchHost));
+		response.RedirectUri(new System.Uri (this.url));
 		
 		try
 		{

@@ -13,7 +13,7 @@ public class TransportTests
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
 		ChannelBase job = AdScheduler.CreateServerHandler();
-		job.Start("http://127.0.0.1:" + port + "/content", AdSession.AdFormat2.GET, null, null);
+		job.Start("http://127.0.0.1:" + port + "/content", AdSession.RequestMethod.GET, null, null);
 		Assert.True(SpinWait.SpinUntil(job.IsDone, 20000));
 		Assert.True(job.HasError());
 	}
