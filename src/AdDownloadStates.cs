@@ -639,7 +639,7 @@ internal sealed partial class ContactState : AdSpaceStatus
 		bool failed = false;
 		Phase(ContactResult.FINISHED);
 		
-		KeyedQueue.QueueItem item = retryQueue.Dequeue2(id);
+		KeyedQueue.QueueItem item = retryQueue.Dequeue(id);
 		bool retry = false;
 
 		if((ReportCode)result.errorCode == ReportCode.NETWORK_OK) {
@@ -662,9 +662,9 @@ internal sealed partial class ContactState : AdSpaceStatus
 						AdManager.RetryLogin();
 					
 					} else {
-						// A retry needs tag < MaxAttempts, so at most MaxAttempts sends are made.
+						// A retry needs tryCount < MaxAttempts, so at most MaxAttempts sends are made.
 						// With 3, attempts 1 and 2 resend and attempt 3 stops.
-						retry = (item != null && item.tag < AdConfig.MaxAttempts);
+						retry = (item != null && item.tryCount < AdConfig.MaxAttempts);
 					}
 				
 				} else {
@@ -677,7 +677,7 @@ internal sealed partial class ContactState : AdSpaceStatus
 			} else {
 				Logger.LogWarning("WebService Error: " + result.errorMessage + " (" + result.errorCode +")");
 				failed = true;
-				retry = (item != null && item.tag < AdConfig.MaxAttempts);
+				retry = (item != null && item.tryCount < AdConfig.MaxAttempts);
 			}
 		
 		} else {
@@ -688,14 +688,14 @@ internal sealed partial class ContactState : AdSpaceStatus
 				AdManager.RetryLogin();
 			
 			} else {
-				retry = (item != null && item.tag < AdConfig.MaxAttempts);
+				retry = (item != null && item.tryCount < AdConfig.MaxAttempts);
 			}
 		}
 		
 		if(failed) {
 			if(retry) {
 				AdContentRequest retryRequest = (AdContentRequest)item.payload;
-				SendRequest(retryRequest, item.tag + 1);
+				SendRequest(retryRequest, item.tryCount + 1);
 			
 			} else {
 				// This is reached when retries run out or a login retry was triggered.
@@ -711,11 +711,11 @@ internal sealed partial class ContactState : AdSpaceStatus
 	
 	/// <summary>
 	/// Each send replaces Token, so only the newest reply is handled. The retry entry stores the
-	/// attempt number as its tag.
+	/// attempt number as its tryCount.
 	/// </summary>
 	internal void SendRequest(AdContentRequest request, int tryCount) {
 		Token(AdManager.AdContentQueue.Enqueue(request, AdConfig.ContentRequestUrl, new SendResponseCallback<AdContentResponse>(OnResponse)));
-		retryQueue.Enqueue2(Token(), request, tryCount);
+		retryQueue.Enqueue(Token(), request, tryCount);
 	}
 }
 #endregion

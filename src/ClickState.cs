@@ -172,7 +172,7 @@ internal sealed partial class ClickState : AdSpaceStatus
     internal void SendContact(AdContact request, int tryCount)
     {
         ulong sendId = AdManager.TrackingQueue.Enqueue(request.contactData, AdConfig.TrackingUrl, new SendResponseCallback<TrackingResponse>(OnTrackingResponse));
-        queue.Enqueue2(sendId, request, tryCount);
+        queue.Enqueue(sendId, request, tryCount);
     }
 
     #region SEND CONTACT
@@ -225,18 +225,18 @@ internal sealed partial class ClickState : AdSpaceStatus
     }
 
     /// <summary>
-    /// Drains every entry for id. Entries with tag ≤ MaxAttempts are resent, and the rest are
+    /// Drains every entry for id. Entries with tryCount ≤ MaxAttempts are resent, and the rest are
     /// dropped. With 3, a contact can be sent up to 4 times.
     /// </summary>
     private void RetryAll(ulong id)
     {
         KeyedQueue.QueueItem item = null;
-        while ((item = queue.Dequeue2(id)) != null)
+        while ((item = queue.Dequeue(id)) != null)
         {
-            if (item.tag <= AdConfig.MaxAttempts)
+            if (item.tryCount <= AdConfig.MaxAttempts)
             {
                 AdContact contact = (AdContact)item.payload;
-                SendContact(contact, item.tag + 1);
+                SendContact(contact, item.tryCount + 1);
             }
         }
     }
@@ -250,13 +250,13 @@ internal sealed partial class ClickState : AdSpaceStatus
         KeyedQueue.QueueItem item = null;
         for (int i = queue.GetCount(id), j = 0; i > j; --i)
         {
-            item = queue.Dequeue2(id);
+            item = queue.Dequeue(id);
             AdContact contact = (AdContact)item.payload;
             if (contact.contactData.adContactId == contactId)
             {
                 return item;
             }
-            queue.Enqueue2(id, contact, item.tag);
+            queue.Enqueue(id, contact, item.tryCount);
         }
         return null;
     }
@@ -287,9 +287,9 @@ internal sealed partial class ClickState : AdSpaceStatus
                 Logger.LogWarning("URL-Error " + space.GetSpaceName() + ": " + response.errorMessage + " (" + response.errorCode + ")");
                 failed = true;
                 
-                if (ReportHelper.IsCodeEightOrTwelve(response.errorCode) && item != null && item.tag <= AdConfig.MaxAttempts)
+                if (ReportHelper.IsCodeEightOrTwelve(response.errorCode) && item != null && item.tryCount <= AdConfig.MaxAttempts)
                 {
-                    SendContact(contact, item.tag + 1);
+                    SendContact(contact, item.tryCount + 1);
                     retry = true;
                 }
                 else if (ReportHelper.IsCodeFour(response.errorCode))

@@ -11,16 +11,16 @@ internal sealed class KeyedQueue
 	{
 	}
 
-	internal void Enqueue2(ulong key, object payload, int tag)
+	internal void Enqueue(ulong key, object payload, int tryCount)
 	{
 		if (!queues.ContainsKey(key))
 		{
 			queues[key] = new Queue<QueueItem>();
 		}
-		queues[key].Enqueue(new QueueItem(payload, tag));
+		queues[key].Enqueue(new QueueItem(payload, tryCount));
 	}
 
-	internal QueueItem Dequeue2(ulong key)
+	internal QueueItem Dequeue(ulong key)
 	{
 		if (queues.ContainsKey(key) && queues[key].Count > 0)
 		{
@@ -67,12 +67,12 @@ internal sealed class KeyedQueue
 	internal sealed class QueueItem
 	{
 		internal object payload;
-		internal int tag;
+		internal int tryCount;
 
-		internal QueueItem(object payload, int tag)
+		internal QueueItem(object payload, int tryCount)
 		{
 			this.payload = payload;
-			this.tag = tag;
+			this.tryCount = tryCount;
 		}
 	}
 }
