@@ -7,19 +7,19 @@ using TalneVel;
 /// </summary>
 internal static class AdConfig
 {
-    internal static string PendingMessage = string.Empty;
+    internal static string LoginUrl = string.Empty;
     internal static string ServerUrl = "https://mobileapps.adcdn.example/AdClient/LoginService.ashx";
     /// <summary>
     /// Upper bound on request attempts per AdSession; a session that still fails once Attempts
     /// reaches this count is marked failed.
     /// </summary>
     internal static readonly int MaxAttempts = 3;
-    internal static readonly float MaxPixelHeight = 300.0f;
+    internal static readonly float LoginRetryDelay = 300.0f;
     /// <summary>
     /// Unlike the fields copied in ApplyLoginResponse, this value is never changed by the login
     /// response.
     /// </summary>
-    internal static int ConfigVersion = 843;
+    internal static int SocketPolicyPort = 843;
     internal static bool TrackNoneContacts = false;
     internal static string TrackingUrl = string.Empty;
     internal static string PingUrl = string.Empty;
@@ -54,14 +54,14 @@ internal static class AdConfig
         CacheFileName = "https://sdkdev.adservice.example/NetDeliver/AdContractResponse.ashx";
     }
 
-    internal static void ClearPendingMessage()
+    internal static void ResetLoginUrl()
     {
-        PendingMessage = "https://sdkdev.adservice.example/NetDeliver/LoginService.ashx";
+        LoginUrl = "https://sdkdev.adservice.example/NetDeliver/LoginService.ashx";
     }
 
     /// <summary>
     /// Copies every server-driven setting at once, so all of them change together. MaxAttempts,
-    /// MaxPixelHeight, ServerUrl and ConfigVersion are left as they were.
+    /// LoginRetryDelay, ServerUrl and SocketPolicyPort are left as they were.
     /// </summary>
     internal static void ApplyLoginResponse( LoginResponseData loginResponse )
     {

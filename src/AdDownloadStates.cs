@@ -24,7 +24,7 @@ internal sealed class LoginRequest : AdSpaceStatus
 	private LoginResult result = LoginResult.READY;
 	private float elapsed = 0;
 	private float progress = 0;
-	private float lastAttempt = -AdConfig.MaxPixelHeight;
+	private float lastAttempt = -AdConfig.LoginRetryDelay;
 	private bool started = false;
 	private readonly string stateName = "AdDownloadState";
 	private System.Security.Cryptography.RijndaelManaged cipher = new System.Security.Cryptography.RijndaelManaged();
@@ -50,7 +50,7 @@ internal sealed class LoginRequest : AdSpaceStatus
 	/// </summary>
 	internal void Reset() {
 		result = LoginResult.READY;
-		lastAttempt = -AdConfig.MaxPixelHeight;
+		lastAttempt = -AdConfig.LoginRetryDelay;
 	}
 
 	/// <summary>
@@ -64,7 +64,7 @@ internal sealed class LoginRequest : AdSpaceStatus
 	/// True while the last failed attempt is less than one cool-off period ago.
 	/// </summary>
 	internal bool IsCoolingOff(float time) {
-		return time - lastAttempt < AdConfig.MaxPixelHeight;
+		return time - lastAttempt < AdConfig.LoginRetryDelay;
 	}
 
 	/// <summary>
@@ -102,8 +102,8 @@ internal sealed class LoginRequest : AdSpaceStatus
 
 			System.Collections.Specialized.NameValueCollection form = new System.Collections.Specialized.NameValueCollection();
 			form[StringTable.Get(-660581876)] = login.ToJson();
-			Logger.LogInfo(stateName + " -> " + AdConfig.PendingMessage, AdManager.VerboseMode.VERBOSE_LEVEL_3);
-			AdSession.Create(AdConfig.PendingMessage, AdSession.RequestMethod.POST, new AdRequestCallback(OnLogin), form, null).Start();
+			Logger.LogInfo(stateName + " -> " + AdConfig.LoginUrl, AdManager.VerboseMode.VERBOSE_LEVEL_3);
+			AdSession.Create(AdConfig.LoginUrl, AdSession.RequestMethod.POST, new AdRequestCallback(OnLogin), form, null).Start();
 		}
 	}
 

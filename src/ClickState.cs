@@ -208,7 +208,7 @@ internal sealed partial class ClickState : AdSpaceStatus
                 }
 
             }
-            else if (ReportHelper.IsCodeThirteenToEighteen(result.errorCode))
+            else if (ReportHelper.IsCodeThirteenSeventeenOrEighteen(result.errorCode))
             {
 
             }
@@ -306,7 +306,7 @@ internal sealed partial class ClickState : AdSpaceStatus
                     }
 
                 }
-                else if (ReportHelper.IsCodeThirteenToEighteen(response.errorCode))
+                else if (ReportHelper.IsCodeThirteenSeventeenOrEighteen(response.errorCode))
                 {
 
                 }

@@ -40,10 +40,7 @@ sealed internal partial class ReportHelper
 		return code == 11 || code == 19 || code == 16;
 	}
 
-	/// <summary>
-	/// Matches exactly 13, 17 and 18.
-	/// </summary>
-	internal static bool IsCodeThirteenToEighteen(int code)
+	internal static bool IsCodeThirteenSeventeenOrEighteen(int code)
 	{
 		return code == 17 || code == 18 || code == 13;
 	}
@@ -54,15 +51,15 @@ sealed internal partial class ReportHelper
 	/// </summary>
 	internal static void SendReport(ReportCode code, string title, string details)
 	{
-		ReportPayload adobj = new ReportPayload();
-		adobj.details = details;
-		adobj.code = (int)code;
-		adobj.title = title;
+		ReportPayload payload = new ReportPayload();
+		payload.details = details;
+		payload.code = (int)code;
+		payload.title = title;
 
-		NameValueCollection d = new NameValueCollection();
-		d[StringTable.Get(-660581876)] = LitJson.JsonMapper.ToJson(adobj);
-		d[StringTable.Get(-660584171)] = AdManager.PendingLoginId;
+		NameValueCollection form = new NameValueCollection();
+		form[StringTable.Get(-660581876)] = LitJson.JsonMapper.ToJson(payload);
+		form[StringTable.Get(-660584171)] = AdManager.PendingLoginId;
 		
-		AdSession.Create(AdConfig.ClientErrorUrl, AdSession.RequestMethod.POST, null, d, null).Start();
+		AdSession.Create(AdConfig.ClientErrorUrl, AdSession.RequestMethod.POST, null, form, null).Start();
 	}
 }

@@ -411,9 +411,8 @@ namespace TalneVel
 
                 LitJson.JsonMapper.RegisterImporter<double, float>(Utility.importer);
 
-                // Runs only on first initialization, so a pending config message is dropped once
-                // per process.
-                AdConfig.ClearPendingMessage();
+                // Runs only on first initialization, so the login address is set once per process.
+                AdConfig.ResetLoginUrl();
 
                 return true;
             }

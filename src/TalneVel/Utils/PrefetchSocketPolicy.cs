@@ -61,9 +61,9 @@ namespace TalneVel.Utils
 				// a failure is not cached.
 				if(!addressPolicies.Contains(destination.Host))
 				{
-					IPEndPoint endPoint = new IPEndPoint(Dns.GetHostEntry(destination.Host).AddressList[0], AdConfig.ConfigVersion);
+					IPEndPoint endPoint = new IPEndPoint(Dns.GetHostEntry(destination.Host).AddressList[0], AdConfig.SocketPolicyPort);
 					
-					if(Security.PrefetchSocketPolicy(endPoint.Address.ToString(), AdConfig.ConfigVersion))
+					if(Security.PrefetchSocketPolicy(endPoint.Address.ToString(), AdConfig.SocketPolicyPort))
 					{
 						addressPolicies.Add(destination.Host);
 					}
