@@ -192,13 +192,13 @@ internal abstract class AdSpaceStatus
 	}
 }
 
-internal sealed partial class LoggedOutState : AdSpaceStatus
+internal sealed partial class LoggedInState : AdSpaceStatus
 {
 	private IdleMode idleMode = IdleMode.NONE;
 	private float elapsed = 0;
 	private float progress = 0;
 
-	internal LoggedOutState(string name) : base(name) {
+	internal LoggedInState(string name) : base(name) {
 	}
 
 	internal enum IdleMode {
@@ -217,7 +217,7 @@ internal sealed partial class LoggedOutState : AdSpaceStatus
 	}
 
 	/// <summary>
-	/// Counts the seconds without user input into AdManager.ContactsThisCycle, and pings the
+	/// Counts the seconds without user input into AdManager.UserInactivity, and pings the
 	/// session every AdConfig.SessionPingInterval seconds.
 	/// </summary>
 	internal override void Tick(float updateTime) {
@@ -226,7 +226,7 @@ internal sealed partial class LoggedOutState : AdSpaceStatus
 			progress = updateTime;
 			elapsed = updateTime;
 		}
-		AdManager.ContactsThisCycle = Utility.HasUserInput() ? 0 : AdManager.ContactsThisCycle + updateTime - progress;
+		AdManager.UserInactivity = Utility.HasUserInput() ? 0 : AdManager.UserInactivity + updateTime - progress;
 		progress = updateTime;
 
 		if(idleMode == IdleMode.IDLE && updateTime - elapsed >= AdConfig.SessionPingInterval) {
@@ -253,7 +253,7 @@ internal sealed partial class LoggedOutState : AdSpaceStatus
 	}
 }
 
-internal sealed class LoggedInState : AdSpaceStatus
+internal sealed class UserMatchingState : AdSpaceStatus
 {
 	private static readonly float retryDelay = 3;
 	private string[] payloads = null;
@@ -261,7 +261,7 @@ internal sealed class LoggedInState : AdSpaceStatus
 	private int index = 0;
 	private bool sending = false;
 
-	internal LoggedInState(string[] payloads) :
+	internal UserMatchingState(string[] payloads) :
 		base("AdReportingState") {
 
 			this.payloads = payloads;

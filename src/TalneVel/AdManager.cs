@@ -143,8 +143,8 @@ namespace TalneVel
 
         /// <summary>
         /// Login state machine. Its current state is null before any login, LoginAttempt while the
-        /// request runs, a LoggedInState while the session is active, and LoggedOutMarker once the
-        /// session has ended.
+        /// request runs, a UserMatchingState while the user-matching addresses go out, and LoggedIn
+        /// once that is done.
         /// </summary>
         internal static PageNavigator LoginMachine = new PageNavigator();
         /// <summary>
@@ -153,17 +153,17 @@ namespace TalneVel
         /// </summary>
         internal static LoginRequest LoginAttempt = new LoginRequest(StringTable.Get(-660583152));
         /// <summary>
-        /// Terminal login state. IsLogin treats reaching it as a finished login, and
+        /// The logged-in state. IsLogin treats reaching it as a finished login, and
         /// ShouldStartLogin allows a new login from it.
         /// </summary>
-        internal static LoggedOutState LoggedOutMarker = new LoggedOutState(StringTable.Get(-660583114));
+        internal static LoggedInState LoggedIn = new LoggedInState(StringTable.Get(-660583114));
 
         internal static float ReservedDelay = 0;
         /// <summary>
-        /// Compared against AdConfig.UserInactivityCap in AdSpace.CanShowContent; once it reaches
-        /// the cap, no ad space may show content.
+        /// The seconds without user input. Compared against AdConfig.UserInactivityCap in
+        /// AdSpace.CanShowContent; once it reaches the cap, no ad space may show content.
         /// </summary>
-        internal static float ContactsThisCycle = 0;
+        internal static float UserInactivity = 0;
 
         /// <summary>
         /// Compared against AdConfig.AdContactHourMax. It is exposed read-only through
@@ -435,9 +435,9 @@ namespace TalneVel
          */
         public static bool IsLogin()
         {
-            // The login counts as done when the machine has reached the terminal marker, not while
-            // a LoggedInState is current.
-            return AdManager.LoginMachine.GetCurrent() == AdManager.LoggedOutMarker;
+            // The login counts as done when the machine has reached LoggedIn, not while a
+            // UserMatchingState is current.
+            return AdManager.LoginMachine.GetCurrent() == AdManager.LoggedIn;
         }
 
         /**
@@ -543,9 +543,9 @@ namespace TalneVel
             AdSpaceStatus current = AdManager.LoginMachine.GetCurrent();
             AdSpaceStatus toReach = AdManager.LoginMachine.GetPending();
 
-            // A login may start only from the idle state (null) or after the session ended, and
-            // only if an attempt is not already queued.
-            if (current == null || current == AdManager.LoggedOutMarker)
+            // A login may start only from the idle state (null) or from LoggedIn, and only if an
+            // attempt is not already queued.
+            if (current == null || current == AdManager.LoggedIn)
             {
                 if (toReach != AdManager.LoginAttempt)
                 {
@@ -585,15 +585,15 @@ namespace TalneVel
                 LoginRequest.LoginResult res = AdManager.LoginAttempt.GetResult();
                 if (res == LoginRequest.LoginResult.SUCCESS)
                 {
-                    // A non-empty session value from the login leads to the logged-in state. An
-                    // empty one skips straight to the terminal marker.
+                    // User-matching addresses from the login lead to the user-matching state. With
+                    // none, the machine goes straight to LoggedIn.
                     if (AdManager.LoginAttempt.GetUserMatching().Length > 0)
                     {
-                        AdManager.LoginMachine.SetPending(new LoggedInState(AdManager.LoginAttempt.GetUserMatching()));
+                        AdManager.LoginMachine.SetPending(new UserMatchingState(AdManager.LoginAttempt.GetUserMatching()));
                     }
                     else
                     {
-                        AdManager.LoginMachine.SetPending(AdManager.LoggedOutMarker);
+                        AdManager.LoginMachine.SetPending(AdManager.LoggedIn);
                     }
 
                 }
@@ -604,9 +604,9 @@ namespace TalneVel
                     AdManager.LoginMachine.Clear();
                 }
             }
-            else if (loginCurrent is LoggedInState && ((LoggedInState)loginCurrent).IsDone())
+            else if (loginCurrent is UserMatchingState && ((UserMatchingState)loginCurrent).IsDone())
             {
-                AdManager.LoginMachine.SetPending(AdManager.LoggedOutMarker);
+                AdManager.LoginMachine.SetPending(AdManager.LoggedIn);
             }
 
 

@@ -795,7 +795,7 @@ namespace TalneVel
         {
             // Global limits are checked before the content's own check. Reaching any cap, or not
             // being visible, blocks display for every space.
-            if (AdManager.ContactsThisCycle >= AdConfig.UserInactivityCap
+            if (AdManager.UserInactivity >= AdConfig.UserInactivityCap
                 || AdManager.AdContactCountHour >= AdConfig.AdContactHourMax
                 || AdManager.AdContactCountSession >= AdConfig.AdContactSessionMax
                 || !VisibleOnScreen)

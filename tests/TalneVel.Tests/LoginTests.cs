@@ -62,11 +62,11 @@ public class LoginTests
 	{
 		Sdk.LoggedIn();
 		Scene.RunUntil(() => false, 2f);
-		Assert.InRange(AdManager.ContactsThisCycle, 1.5f, 2.5f);
+		Assert.InRange(AdManager.UserInactivity, 1.5f, 2.5f);
 		Input.PressKey(KeyCode.Space);
 		EngineLoop.Step(0.1f);
 		Input.ReleaseKey(KeyCode.Space);
-		Assert.Equal(0f, AdManager.ContactsThisCycle);
+		Assert.Equal(0f, AdManager.UserInactivity);
 	}
 
 	[Fact]

@@ -47,7 +47,7 @@ internal static class Sdk
 		AdManager.LoginAttempt.Reset();
 		AdManager.HourlyContactCount = 0;
 		AdManager.SessionContactCount = 0;
-		AdManager.ContactsThisCycle = 0;
+		AdManager.UserInactivity = 0;
 		AdManager.CurrentDebugView = AdManager.DebugView.AD_SPACE_PERFORMANCE;
 		AdManager.AdContentQueue = new SendQueue<AdContentResponse>(1f);
 		AdManager.TrackingQueue = new SendQueue<TrackingResponse>(0f);
