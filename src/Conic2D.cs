@@ -15,11 +15,11 @@ internal sealed class Conic2D
         Extents = Vector2.one;
         Axes = new Vector2[] { Vector2.right, Vector2.up };
     }
-    internal Conic2D (Vector2 vector2, Vector2 vector3, Vector2[] vector22)
+    internal Conic2D (Vector2 center, Vector2 extents, Vector2[] axes)
     {
-        Center = vector2;
-        Extents = vector3;
-        Axes = vector22;
+        Center = center;
+        Extents = extents;
+        Axes = axes;
     }
 
     #endregion

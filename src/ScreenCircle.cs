@@ -8,10 +8,10 @@ internal sealed class ScreenCircle
     internal float Radius;
     internal Vector2 Center;
 
-    internal ScreenCircle( Vector2 b, float a )
+    internal ScreenCircle( Vector2 center, float radius )
     {
-        Center = b;
-        Radius = a;
+        Center = center;
+        Radius = radius;
     }
 
     internal float Circumference()

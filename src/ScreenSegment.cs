@@ -33,10 +33,10 @@ internal enum ClipEdges
 internal sealed class ScreenSegment
 {
     #region new
-    internal ScreenSegment (Vector2 vector, Vector2 vector2)
+    internal ScreenSegment (Vector2 pointA, Vector2 pointB)
     {
-        PointA = vector;
-        PointB = vector2;
+        PointA = pointA;
+        PointB = pointB;
     }
     #endregion
 

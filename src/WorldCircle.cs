@@ -8,10 +8,10 @@ internal sealed class WorldCircle
     internal float Radius;
     internal Vector3 Center;
 
-    internal WorldCircle( Vector3 c, float a )
+    internal WorldCircle( Vector3 center, float radius )
     {
-        Radius = a;
-        Center = c;
+        Radius = radius;
+        Center = center;
     }
 
     internal WorldCircle()
