@@ -167,7 +167,7 @@ internal sealed partial class AdContent : IDisposable
 		if(CanContact(space)) {
 			Space = space;
 			IsReady = true;
-			contactStart = space.PendingSince;
+			contactStart = space.DisplayStart;
 			contactState = 0;
 		}
 	}

@@ -653,7 +653,7 @@ internal sealed partial class ContactState : AdSpaceStatus
 					// Having no ad is not a failure. The phase records it so that Detach can
 					// switch RequestState to the alternate request.
 					if((ReportCode)response.errorCode == ReportCode.NO_AD_AVAILABLE) {
-						space.SetExternalFlag(AdConfig.TrackNoneContacts);
+						space.SetForced(AdConfig.TrackNoneContacts);
 						retry = false;
 						failed = false;
 						Phase(ContactResult.ERROR_ON_SERVER);

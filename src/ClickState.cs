@@ -98,7 +98,7 @@ internal sealed partial class ClickState : AdSpaceStatus
                     {
                         if (!space.IsWaiting())
                         {
-                            space.SetPendingSince(progress);
+                            space.SetDisplayStart(progress);
                         }
                         else
                         {

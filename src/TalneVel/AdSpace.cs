@@ -102,7 +102,7 @@ namespace TalneVel
         /// Time at which the current display period began; 0 means no period is running. IsWaiting
         /// and UpdateRunning depend on it.
         /// </summary>
-        internal float PendingSince = 0f;
+        internal float DisplayStart = 0f;
         /// <summary>
         /// Time of the last committed contact; 0 means none. CheckTimeout clears it after
         /// AdConfig.CoolOffPeriod.
@@ -114,10 +114,10 @@ namespace TalneVel
         /// Display time accumulated in the current period. ReleaseContent compares it with
         /// AdConfig.ExposureThresholdMin before counting an impression.
         /// </summary>
-        internal float IdleTime = 0f;
+        internal float DisplayTime = 0f;
         internal float FrameDelta = 0f;
-        internal float ReservedTimer = 0f;
-        internal float ReservedValue = 0f;
+        internal float ScreenPercentage = 0f;
+        internal float VisibleArea = 0f;
 
         /**
          * <summary>
@@ -135,7 +135,7 @@ namespace TalneVel
 
         internal bool ProceedFlag = true;
         internal bool RestartFlag = true;
-        internal bool ExternalFlag = false;
+        internal bool ForcedFlag = false;
 
         /**
          * <summary>
@@ -427,12 +427,12 @@ namespace TalneVel
 
         internal bool IsForced()
         {
-            return ExternalFlag;
+            return ForcedFlag;
         }
 
-        internal void SetExternalFlag(bool value)
+        internal void SetForced(bool value)
         {
-            ExternalFlag = value;
+            ForcedFlag = value;
         }
 
         internal AdSpace.SpacePhase GetPhase()
@@ -838,9 +838,9 @@ namespace TalneVel
             }
         }
 
-        internal void SetPendingSince(float time)
+        internal void SetDisplayStart(float time)
         {
-            PendingSince = time;
+            DisplayStart = time;
 
             if (CurrentContent != null)
             {
@@ -850,10 +850,10 @@ namespace TalneVel
 
         internal virtual void UpdateRunning(float time)
         {
-            // The delta is elapsed time since PendingSince minus the time already counted. For
-            // example, PendingSince 10, IdleTime 2, time 13 gives 1.
-            FrameDelta = time - PendingSince - IdleTime;
-            IdleTime += FrameDelta;
+            // The delta is elapsed time since DisplayStart minus the time already counted. For
+            // example, DisplayStart 10, DisplayTime 2, time 13 gives 1.
+            FrameDelta = time - DisplayStart - DisplayTime;
+            DisplayTime += FrameDelta;
             AccumulatedTime += FrameDelta;
 
             if (CurrentContent != null)
@@ -866,7 +866,7 @@ namespace TalneVel
 
         internal void ReleaseContent(float time, bool stopClick)
         {
-            PendingSince = 0f;
+            DisplayStart = 0f;
 
             if (stopClick)
             {
@@ -886,7 +886,7 @@ namespace TalneVel
             {
                 // Without a contact, the period counts as an impression only when its display time
                 // reached ExposureThresholdMin. The timer is reset either way.
-                if (IdleTime >= AdConfig.ExposureThresholdMin)
+                if (DisplayTime >= AdConfig.ExposureThresholdMin)
                 {
                     ImpressionCount++;
 
@@ -896,7 +896,7 @@ namespace TalneVel
                     }
                 }
 
-                IdleTime = 0f;
+                DisplayTime = 0f;
 
                 if (CurrentContent != null)
                 {
@@ -907,7 +907,7 @@ namespace TalneVel
 
         internal virtual bool IsWaiting()
         {
-            return PendingSince != 0f || CurrentContent != null && CurrentContent.IsReady;
+            return DisplayStart != 0f || CurrentContent != null && CurrentContent.IsReady;
         }
 
         internal virtual bool HasDelayed()
@@ -931,7 +931,7 @@ namespace TalneVel
             AdContact ret = new AdContact(contactData, CurrentContent);
 
             // Creating a contact also counts an impression and restarts the display timer.
-            IdleTime = 0f;
+            DisplayTime = 0f;
             ImpressionCount++;
 
             return ret;

@@ -268,14 +268,14 @@ namespace TalneVel
                 _visibleArea = GetAdSpaceGUIBounds(r);
 
                 // calculate viewport bounds and cache them
-                ReservedValue = _visibleArea.Area();          // visible area
+                VisibleArea = _visibleArea.Area();          // visible area
                 // Share of the ad's own rect that is on screen. A zero-size format gives division
                 // by zero.
-                _coveragePercent = ReservedValue / (r.width * r.height);
+                _coveragePercent = VisibleArea / (r.width * r.height);
                 float mxArea = Screen.width * Screen.height;              // full screen
                 // Share of the whole screen. Example: a 300×250 rect fully visible on 1920×1080 is
                 // about 0.036.
-                ReservedTimer = ReservedValue / mxArea;
+                ScreenPercentage = VisibleArea / mxArea;
 
                 // parent Object and script
                 bool displyInfo = SpaceObject != null && SpaceObject.active;
@@ -332,7 +332,7 @@ namespace TalneVel
                 }
 
                 // coverage checks
-                bool result = _coveragePercent >= AdConfig.MinAreaPercentage && ReservedTimer >= AdConfig.MinScreenPercentage && displyInfo;
+                bool result = _coveragePercent >= AdConfig.MinAreaPercentage && ScreenPercentage >= AdConfig.MinScreenPercentage && displyInfo;
 
                 // watch only for screen positions
                 bool extResult = true;
@@ -366,11 +366,11 @@ namespace TalneVel
             result += GetContent() == null ? StringTable.Get(-660585439) : GetContent().GetCategory() == AdSpaceCategory.AD_VISIBILITY ? StringTable.Get(-660585424) : GetContent().GetCategory() == AdSpaceCategory.AD_CLICKS ? StringTable.Get(-660585397) : GetContent().GetCategory() == AdSpaceCategory.AD_ACTIONS ? StringTable.Get(-660585380) : StringTable.Get(-660585364);
             result += StringTable.Get(-660583328) + ContactTally + StringTable.Get(-660583336);
             result += StringTable.Get(-660582930) + AccumulatedTime + StringTable.Get(-660583336);
-            result += StringTable.Get(-660582967) + IdleTime + StringTable.Get(-660583336);
+            result += StringTable.Get(-660582967) + DisplayTime + StringTable.Get(-660583336);
             result += StringTable.Get(-660585347) + (HasDelayed() == false ? 0f : (AdConfig.CoolOffPeriod - (LastUpdateTime - ContactTimestamp))) + StringTable.Get(-660583336);
             result += StringTable.Get(-660583023) + ImpressionCount + StringTable.Get(-660583336);
             result += StringTable.Get(-660583000) + Math.Round((double)(AccumulatedTime / ImpressionCount), 2) + StringTable.Get(-660583336);
-            result += StringTable.Get(-660585054) + Math.Round((ReservedTimer * 100f), 2) + StringTable.Get(-660585032);
+            result += StringTable.Get(-660585054) + Math.Round((ScreenPercentage * 100f), 2) + StringTable.Get(-660585032);
             result += StringTable.Get(-660585009) + Math.Round((_coveragePercent * 100f), 2) + StringTable.Get(-660585032);
             return result;
         }

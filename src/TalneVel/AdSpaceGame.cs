@@ -411,10 +411,10 @@ namespace TalneVel
                 _normalToCameraAngle = Vector3.Angle(transformForward * -1f, modelSpaceLookAt);
 
                 // cache visible area percentage
-                ReservedTimer = CalculateVisibleAreaPercentage();
+                ScreenPercentage = CalculateVisibleAreaPercentage();
 
                 // if debugging then cache visible corners
-                if (AdManager.DebugMode && DebugEnabled && ReservedTimer > 0f)
+                if (AdManager.DebugMode && DebugEnabled && ScreenPercentage > 0f)
                 {
                     _visibleScreenArea.AppendEdges(ref _debugScreenLinesCoordinates);
                     _debugScreenLinesVertices.Add(planeVertexOrigin);
@@ -517,7 +517,7 @@ namespace TalneVel
             result += GetContent() == null ? StringTable.Get(-660585439) : GetContent().GetCategory() == AdSpaceCategory.AD_VISIBILITY ? StringTable.Get(-660585424) : GetContent().GetCategory() == AdSpaceCategory.AD_CLICKS ? StringTable.Get(-660585397) : GetContent().GetCategory() == AdSpaceCategory.AD_ACTIONS ? StringTable.Get(-660585380) : StringTable.Get(-660585364);
             result += StringTable.Get(-660583328) + ContactTally + StringTable.Get(-660583336);
             result += StringTable.Get(-660582930) + AccumulatedTime + StringTable.Get(-660583336);
-            result += StringTable.Get(-660582967) + IdleTime + StringTable.Get(-660583336);
+            result += StringTable.Get(-660582967) + DisplayTime + StringTable.Get(-660583336);
             // Remaining cool-off is shown only while delayed: CoolOffPeriod minus the time since
             // the last contact.
             result += StringTable.Get(-660585347) + (HasDelayed() == false ? 0f : (AdConfig.CoolOffPeriod - (LastUpdateTime - ContactTimestamp))) + StringTable.Get(-660583336);
@@ -525,7 +525,7 @@ namespace TalneVel
             // With ImpressionCount at 0 the division yields no finite number.
             result += StringTable.Get(-660583000) + Math.Round((double)(AccumulatedTime / ImpressionCount), 2) + StringTable.Get(-660583336);
             result += StringTable.Get(-660585066) + _normalToCameraAngle + StringTable.Get(-660583336);
-            result += StringTable.Get(-660585054) + Math.Round(ReservedTimer * 100f, 2) + StringTable.Get(-660585032);
+            result += StringTable.Get(-660585054) + Math.Round(ScreenPercentage * 100f, 2) + StringTable.Get(-660585032);
             result += StringTable.Get(-660585009) + Math.Round(_adScreenCoveragePercentage * 100f, 2) + StringTable.Get(-660585032);
 
 
@@ -680,12 +680,12 @@ namespace TalneVel
         /// </summary>
         private float CalculateVisibleAreaPercentage()
         {
-            ReservedValue = _visibleScreenArea.Area();          // visible area
+            VisibleArea = _visibleScreenArea.Area();          // visible area
             // Example: 1920×1080 gives 2,073,600 px. A visible area of 207,360 px gives 0.1.
             float mxArea = Screen.width * Screen.height;            // full occupation
 
             // ignore values greater than 1.0f
-            return Math.Min(ReservedValue / mxArea, 1.0f);
+            return Math.Min(VisibleArea / mxArea, 1.0f);
 
         }
 
@@ -728,7 +728,7 @@ namespace TalneVel
             if (base.CanShowContent(true) == true && !HasDelayed() && !HasContactRef())
             {
                 // check visible screen area
-                bool visibleAreaPercentageConstraint = ReservedTimer >= AdConfig.MinScreenPercentage;
+                bool visibleAreaPercentageConstraint = ScreenPercentage >= AdConfig.MinScreenPercentage;
 
                 // check angle to camera
                 bool angleConstraint = _normalToCameraAngle <= AdConfig.AngleThreshold;

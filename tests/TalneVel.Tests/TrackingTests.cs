@@ -24,11 +24,11 @@ public class TrackingTests
 		Scene scene = Sdk.Start();
 		Assert.True(Sdk.Ready(scene.Billboard, scene.Menu));
 		AdSpace billboard = scene.Billboard.GetAdSpace;
-		Assert.Equal(266.04f * 266.04f / (1024f * 768f), billboard.ReservedTimer, 3);
+		Assert.Equal(266.04f * 266.04f / (1024f * 768f), billboard.ScreenPercentage, 3);
 		Assert.Equal(0f, Field(billboard, "_normalToCameraAngle"), 1);
 		Assert.Equal(1f, Field(billboard, "_adScreenCoveragePercentage"), 3);
 		AdSpace menu = scene.Menu.GetAdSpace;
-		Assert.Equal(180f * 150f / (1024f * 768f), menu.ReservedTimer, 4);
+		Assert.Equal(180f * 150f / (1024f * 768f), menu.ScreenPercentage, 4);
 		Assert.Equal(1f, Field(menu, "_coveragePercent"), 3);
 
 		// Half of each space leaves the screen.
@@ -75,7 +75,7 @@ public class TrackingTests
 		AdSpaceGameComponent steep = Scene.Quad("Steep", new Vector3(-2, 0, 5), AdFormat.BANNER_300x250);
 		steep.transform.LookAt(steep.transform.position + new Vector3(Mathf.Sin(60f * Mathf.Deg2Rad), 0, Mathf.Cos(60f * Mathf.Deg2Rad)));
 		Assert.True(Sdk.Ready(scene.Billboard, far, steep));
-		Assert.True(far.GetAdSpace.ReservedTimer < AdConfig.MinScreenPercentage);
+		Assert.True(far.GetAdSpace.ScreenPercentage < AdConfig.MinScreenPercentage);
 		Assert.Equal(60f, Field(steep.GetAdSpace, "_normalToCameraAngle"), 1);
 		Assert.True(scene.Billboard.GetAdSpace.CanShowContent(true));
 		Assert.False(far.GetAdSpace.CanShowContent(true));
