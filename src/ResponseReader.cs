@@ -26,7 +26,7 @@ internal sealed class ResponseReader
         return string.Empty;
     }
 
-    internal static string ReadHeaderText( WebHeaderCollection header )
+    internal static string ReadContentType( WebHeaderCollection header )
     {
         if( header != null && header["Content-Type"] != null )
         {
@@ -38,7 +38,7 @@ internal sealed class ResponseReader
     /// <summary>
     /// Throws FormatException if the header is not numeric.
     /// </summary>
-    internal static int ReadHeaderInt( WebHeaderCollection header )
+    internal static int ReadContentLength( WebHeaderCollection header )
     {
         if( header != null && header["Content-Length"] != null )
         {
@@ -47,7 +47,7 @@ internal sealed class ResponseReader
         return 0;
     }
 
-    internal static string ReadHeaderValue( WebHeaderCollection header )
+    internal static string ReadSetCookie( WebHeaderCollection header )
     {
         if( header != null && header["Set-Cookie"] != null )
         {
@@ -60,19 +60,19 @@ internal sealed class ResponseReader
     /// Reads the value as hexadecimal, so "1A" gives 26 and "10" gives 16. Null or bad input gives
     /// 0.
     /// </summary>
-    internal static int ParseIntOrZero( string length )
+    internal static int ParseHexOrZero( string text )
     {
-        if( length == null )
+        if( text == null )
             return 0;
-        int l;
+        int value;
         try
         {
-            l = int.Parse( length, System.Globalization.NumberStyles.HexNumber );
+            value = int.Parse( text, System.Globalization.NumberStyles.HexNumber );
         }
         catch
         {
-            l = 0;
+            value = 0;
         }
-        return l;
+        return value;
     }
 }

@@ -406,7 +406,7 @@ internal sealed class SocketConnection
          throw new ConnectionException(StringTable.Get(-660582198));
       }
 
-      string transferEncoding = ResponseReader.ReadHeaderValue(response.Headers());
+      string transferEncoding = ResponseReader.ReadSetCookie(response.Headers());
 
       if(transferEncoding != null && transferEncoding.ToLower().Equals(StringTable.Get(-660582289)))
       {
@@ -414,7 +414,7 @@ internal sealed class SocketConnection
       }
       else
       {
-         int length = ResponseReader.ReadHeaderInt(response.Headers());
+         int length = ResponseReader.ReadContentLength(response.Headers());
 
          UploadPart part = new UploadPart();
          // A zero length header means an empty body. With no length header, at most one
@@ -425,7 +425,7 @@ internal sealed class SocketConnection
          // The recorded length is the number of bytes actually received, not the header value.
          part.WriteLength(part.ReadData().Length);
 
-         part.WriteContentType(ResponseReader.ReadHeaderText(response.Headers()));
+         part.WriteContentType(ResponseReader.ReadContentType(response.Headers()));
 
          response.Body(part);
       }
@@ -442,12 +442,12 @@ internal sealed class SocketConnection
       string line = ReadLine();
       // A chunk size that fails to parse counts as 0 and ends the body. Trailers after the last
       // chunk are left unread on the socket.
-      int size = ResponseReader.ParseIntOrZero(line);
+      int size = ResponseReader.ParseHexOrZero(line);
 
       // If the first chunk is empty, the part keeps length 0 and no data.
       if(size > 0)
       {
-         part.WriteContentType(ResponseReader.ReadHeaderText(response.Headers()));
+         part.WriteContentType(ResponseReader.ReadContentType(response.Headers()));
 
          while(size > 0)
          {
@@ -461,7 +461,7 @@ internal sealed class SocketConnection
 
             // 读取下一次数据长度
             string next = ReadLine();
-            size = ResponseReader.ParseIntOrZero(next);
+            size = ResponseReader.ParseHexOrZero(next);
          }
 
          part.WriteData(data.ToArray());

@@ -170,7 +170,7 @@ sealed internal class WwwRequestJob: ChannelBase
 				UploadPart body = new UploadPart();
 				body.WriteData(www.bytes);
 				body.WriteLength(www.size);
-				body.WriteContentType(ResponseReader.ReadHeaderText(response.Headers()));
+				body.WriteContentType(ResponseReader.ReadContentType(response.Headers()));
 				
 				response.Body(body);
 				
