@@ -561,9 +561,9 @@ internal sealed partial class ContactState : AdSpaceStatus
 		token = value;
 	}
 
-	internal override void Tick(float deltaTime) {
+	internal override void Tick(float updateTime) {
 		Elapsed(Progress());
-		Progress(deltaTime);
+		Progress(updateTime);
 		
 		switch(Phase()) {
 			

@@ -24,7 +24,7 @@ internal sealed partial class AdSession
     protected bool IsFailed = false;
 
     /// <summary>
-    /// The request method. POST comes first, so a default value sends the form.
+    /// The request method.
     /// </summary>
     internal enum RequestMethod
     {

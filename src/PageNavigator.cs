@@ -50,7 +50,7 @@ internal sealed class PageNavigator
 	/// page enters with the outgoing one; until then the incoming page stays pending. Afterwards
 	/// the current page updates every tick.
 	/// </summary>
-	internal void Advance(float deltaTime)
+	internal void Advance(float updateTime)
 	{
 		if (pending != null)
 		{
@@ -78,7 +78,7 @@ internal sealed class PageNavigator
 
 		if (current != null)
 		{
-			current.Tick(deltaTime);
+			current.Tick(updateTime);
 		}
 	}
 }

@@ -255,9 +255,9 @@ namespace TalneVel
             return null;
         }
 
-        internal override void UpdateStateMachine(float deltaTime)
+        internal override void UpdateStateMachine(float time)
         {
-            base.UpdateStateMachine(deltaTime);
+            base.UpdateStateMachine(time);
 
             // proceed only when we have content
             if (HasAdContent() || IsForced())

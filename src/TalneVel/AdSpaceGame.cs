@@ -356,12 +356,12 @@ namespace TalneVel
         /// <summary>
         /// Updates cached visibility data of the ad space.
         /// </summary>
-        /// <param name="deltaTime"></param>
-        internal override void UpdateStateMachine(float deltaTime)
+        /// <param name="time"></param>
+        internal override void UpdateStateMachine(float time)
         {
             // The base update runs first, because VisibleOnScreen and the content state used below
             // come from it.
-            base.UpdateStateMachine(deltaTime);
+            base.UpdateStateMachine(time);
 
             if (HasAdContent() || IsForced())
             {

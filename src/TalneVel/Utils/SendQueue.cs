@@ -95,7 +95,7 @@ namespace TalneVel.Utils
 							post += c;
 						}
 						
-						AdSession session = AdSession.Create(entry.Key, default(AdSession.RequestMethod), new AdRequestCallback(Sending), requestParameters, null);
+						AdSession session = AdSession.Create(entry.Key, AdSession.RequestMethod.POST, new AdRequestCallback(Sending), requestParameters, null);
 						session.Start();
 						_requestSendCompleteMapping[session] = new PendingRequest(entry.Value.requestId,post);
 
