@@ -769,10 +769,9 @@ namespace TalneVel
          */
         public bool IsClickable()
         {
-            // Tests the content's category bits with bit 4 masked out. A content whose only bit is
-            // 4 (the non-clickable value) is not clickable, and a space without content is never
-            // clickable.
-            return GetContent() != null && ((int)GetContent().GetCategory() & ~4) != 0;
+            // Tests the content's category bits with AD_VISIBILITY masked out. A content whose only
+            // bit is AD_VISIBILITY is not clickable, and a space without content is never clickable.
+            return GetContent() != null && (GetContent().GetCategory() & ~AdSpaceCategory.AD_VISIBILITY) != 0;
         }
 
         /**
