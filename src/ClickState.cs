@@ -278,7 +278,7 @@ internal sealed partial class ClickState : AdSpaceStatus
             ReportCode code = (ReportCode)response.errorCode;
             // A none contact counts as success only when none contacts are tracked and the
             // contact's space holds none content.
-            if (code == ReportCode.NONE_CONTACT && AdConfig.TrackNoneContacts && contact != null && contact.adSpace.IsNoneContent())
+            if (code == ReportCode.NONE_CONTACT && AdConfig.TrackNoneContacts && contact != null && contact.content.IsNoneContent())
             {
                 code = ReportCode.NETWORK_OK;
             }
@@ -318,9 +318,9 @@ internal sealed partial class ClickState : AdSpaceStatus
             {
                 if (space.GetContent() == null || (space.CurrentContent.GetCategory() & AdSpaceCategory.AD_VISIBILITY) == AdSpaceCategory.AD_VISIBILITY)
                 {
-                    if (contact != null && contact.adSpace != null)
+                    if (contact != null && contact.content != null)
                     {
-                        contact.adSpace.CommitContact();
+                        contact.content.CommitContact();
                     }
                     space.ContactTally++;
                     AdManager.HourlyContactCount++;

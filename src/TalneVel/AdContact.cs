@@ -8,14 +8,14 @@ namespace TalneVel
 		// gets incremented with each instantiation. all ids are unique
 		static private UInt32 sAdContactIdCounter = 0;
 
-		internal AdContent adSpace = null;
+		internal AdContent content = null;
 
 		internal AdContactData contactData = null;
 
-		internal AdContact(AdContactData adContactDataInstance, AdContent adSpace)
+		internal AdContact(AdContactData contactData, AdContent content)
 		{
-			this.adSpace = adSpace;
-			this.contactData = adContactDataInstance;
+			this.content = content;
+			this.contactData = contactData;
 		}
 
 
