@@ -561,10 +561,10 @@ internal sealed partial class GifDecoder : IContentSink
                 {
                     if( oldCode != codeLength && codeTable.Count < 4096 )   // oldCode != cc
                     {
-                        byte[] arr1 = new byte[codeTable[oldCode].Length+1];
-                        codeTable[oldCode].CopyTo( arr1, 0 );
-                        arr1[codeTable[oldCode].Length] = codeTable[curCode][0];
-                        codeTable.Add( arr1 );
+                        byte[] entry = new byte[codeTable[oldCode].Length+1];
+                        codeTable[oldCode].CopyTo( entry, 0 );
+                        entry[codeTable[oldCode].Length] = codeTable[curCode][0];
+                        codeTable.Add( entry );
                     }
                 }
                 else

@@ -7,4 +7,4 @@ internal delegate void ResultCallback(AdContent content);
 /// <summary>
 /// Called with a null response when sending fails; requestId matches the value returned by Enqueue.
 /// </summary>
-internal delegate void SendResponseCallback<T0>(TalneVel.Utils.SendQueue<T0>.SendingResponse response, ulong requestId);
+internal delegate void SendResponseCallback<T>(TalneVel.Utils.SendQueue<T>.SendingResponse response, ulong requestId);

@@ -153,7 +153,7 @@ namespace TalneVel.Utils
 			return new IPEndPoint(Dns.GetHostEntry(destination.Host).AddressList[0], destination.Port);
 		}
 
-		internal static string GetErrorMessage<_T>(SendQueue<_T>.SendingResponse webResponse) 
+		internal static string GetErrorMessage<T>(SendQueue<T>.SendingResponse webResponse) 
 		{
 			return string.Empty;
 		}
@@ -315,13 +315,13 @@ namespace TalneVel.Utils
 			return (float)Math.Round(Convert.ToSingle(f),3);
 		}
 
-		internal static class DescendingSorter<_T0> where _T0 : IComparable {
-			private static DescendingSorter<_T0>.DescendingComparer comparer = new DescendingSorter<_T0>.DescendingComparer();
-			internal static void Sort(_T0[] values) {
-				System.Array.Sort<_T0>(values, comparer);
+		internal static class DescendingSorter<T> where T : IComparable {
+			private static DescendingComparer comparer = new DescendingComparer();
+			internal static void Sort(T[] values) {
+				System.Array.Sort(values, comparer);
 			}
 
-			internal sealed class DescendingComparer : IComparer<_T0> {
+			internal sealed class DescendingComparer : IComparer<T> {
 				public DescendingComparer() {
 				}
 
@@ -329,7 +329,7 @@ namespace TalneVel.Utils
 				/// Negating CompareTo reverses the order, so the sort runs from largest to
 				/// smallest.
 				/// </summary>
-				public int Compare(_T0 a, _T0 b) {
+				public int Compare(T a, T b) {
 					return -a.CompareTo(b);
 				}
 			}
