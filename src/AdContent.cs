@@ -18,7 +18,7 @@ internal sealed partial class AdContent : IDisposable
 	internal byte[] Bytes = null;
 	internal IContentSink Bundle = null;
 	internal AssetBundleCreateRequest BundleRequest = null;
-	internal Texture Texture2 = null;
+	internal Texture Texture = null;
 	internal int Width = 0;
 	internal int Height = 0;
 	internal TextureFormat Format = TextureFormat.DXT1;
@@ -83,7 +83,7 @@ internal sealed partial class AdContent : IDisposable
 		Bytes = null;
 		Bundle = null;
 		BundleRequest = null;
-		Texture2 = null;
+		Texture = null;
 		Width = 0;
 		Height = 0;
 		Format = TextureFormat.DXT1;
@@ -281,7 +281,7 @@ internal sealed partial class AdContent : IDisposable
 		Texture2D texture = new Texture2D(Utility.NextPowerOfTwo(Bundle.Width), Utility.NextPowerOfTwo(Bundle.Height), Format, false);
 		scale = new Vector2((float)Bundle.Width / texture.width, (float)Bundle.Height / texture.height);
 		Kind = Bundle.HasMore ? ImageFormat.FRAMES : ImageFormat.IMAGE;
-		Texture2 = texture;
+		Texture = texture;
 		StepFrame(AdManager.TimeNow);
 		status = ContentStatus.READY;
 	}
@@ -296,7 +296,7 @@ internal sealed partial class AdContent : IDisposable
 	/// the end.
 	/// </summary>
 	private void StepFrame(float time) {
-		int delay = Bundle.Save((Texture2D)Texture2);
+		int delay = Bundle.Save((Texture2D)Texture);
 		frameIndex = Kind == ImageFormat.FRAMES && delay >= 0 ? frameIndex + 1 : -1;
 		lastUpdate = time + delay / 1000f;
 	}

@@ -124,8 +124,8 @@ namespace TalneVel
             {
                 // Content without a Texture2D keeps the previous asset but still becomes the
                 // current content.
-                if (adSpaceContentData.Texture2 is Texture2D)
-                  _guiAsset = (Texture2D)adSpaceContentData.Texture2;
+                if (adSpaceContentData.Texture is Texture2D)
+                  _guiAsset = (Texture2D)adSpaceContentData.Texture;
 
                 CurrentContent = adSpaceContentData;
             }

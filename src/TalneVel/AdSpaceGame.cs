@@ -257,7 +257,7 @@ namespace TalneVel
             if (_adSpaceUv == null || _adSpaceMeaterial == null)
                 return; // advertising material not set
 
-            _adSpaceMeaterial.SetTexture(ShaderProperty, adSpaceContentData.Texture2);
+            _adSpaceMeaterial.SetTexture(ShaderProperty, adSpaceContentData.Texture);
             // The scale comes from the content, so only part of the texture may fill the 0..1 uv
             // rect.
             _adSpaceMeaterial.SetTextureScale(ShaderProperty, adSpaceContentData.GetScale());
