@@ -16,7 +16,7 @@ internal sealed partial class AdContent : IDisposable
 	internal string Url = string.Empty;
 	internal string LocalPath = string.Empty;
 	internal byte[] Bytes = null;
-	internal IContentSink Bundle = null;
+	internal IImageDecoder Decoder = null;
 	internal AssetBundleCreateRequest BundleRequest = null;
 	internal Texture Texture = null;
 	internal int Width = 0;
@@ -81,7 +81,7 @@ internal sealed partial class AdContent : IDisposable
 		Url = category != AdSpaceCategory.AD_VISIBILITY ? string.Empty : Url;
 		LocalPath = string.Empty;
 		Bytes = null;
-		Bundle = null;
+		Decoder = null;
 		BundleRequest = null;
 		Texture = null;
 		Width = 0;
@@ -272,15 +272,15 @@ internal sealed partial class AdContent : IDisposable
 			stream = fileStream;
 		}
 		ImageFormat type;
-		Bundle = DecoderFactory.CreateDecoder(GetExtension(), out type);
+		Decoder = DecoderFactory.CreateDecoder(GetExtension(), out type);
 		Kind = type;
-		if(Bundle == null || !Bundle.SaveStream(stream)) {
-			Fail(response.StatusCode(), Bundle == null ? "unknown image type" : Bundle.Error);
+		if(Decoder == null || !Decoder.SaveStream(stream)) {
+			Fail(response.StatusCode(), Decoder == null ? "unknown image type" : Decoder.Error);
 			return;
 		}
-		Texture2D texture = new Texture2D(Utility.NextPowerOfTwo(Bundle.Width), Utility.NextPowerOfTwo(Bundle.Height), Format, false);
-		scale = new Vector2((float)Bundle.Width / texture.width, (float)Bundle.Height / texture.height);
-		Kind = Bundle.HasMore ? ImageFormat.FRAMES : ImageFormat.IMAGE;
+		Texture2D texture = new Texture2D(Utility.NextPowerOfTwo(Decoder.Width), Utility.NextPowerOfTwo(Decoder.Height), Format, false);
+		scale = new Vector2((float)Decoder.Width / texture.width, (float)Decoder.Height / texture.height);
+		Kind = Decoder.HasMore ? ImageFormat.FRAMES : ImageFormat.IMAGE;
 		Texture = texture;
 		StepFrame(AdManager.TimeNow);
 		status = ContentStatus.READY;
@@ -296,7 +296,7 @@ internal sealed partial class AdContent : IDisposable
 	/// the end.
 	/// </summary>
 	private void StepFrame(float time) {
-		int delay = Bundle.Save((Texture2D)Texture);
+		int delay = Decoder.Save((Texture2D)Texture);
 		frameIndex = Kind == ImageFormat.FRAMES && delay >= 0 ? frameIndex + 1 : -1;
 		lastUpdate = time + delay / 1000f;
 	}

@@ -232,7 +232,7 @@ internal sealed class Polygon
 
 internal static class DecoderFactory
 {
-	public static IContentSink CreateDecoder( string extension, out AdContent.ImageFormat type )
+	public static IImageDecoder CreateDecoder( string extension, out AdContent.ImageFormat type )
 	{
 		if( extension == ".jpg" )
 		{
@@ -307,7 +307,7 @@ internal sealed class Bounds2D
 	}
 }
 
-internal sealed partial class GifDecoder : IContentSink
+internal sealed partial class GifDecoder : IImageDecoder
 {
     private Stream stream;
     private GifHeaderSegment headerSegment;
@@ -1045,7 +1045,7 @@ internal sealed class Triangle
 	}
 }
 
-internal sealed class TextureDecoder : IContentSink
+internal sealed class TextureDecoder : IImageDecoder
 {
 	protected Texture2D Texture = new Texture2D( 0, 0 );
 	private string errorMessage = string.Empty;
@@ -1110,7 +1110,7 @@ internal sealed class TextureDecoder : IContentSink
 	}
 }
 
-internal sealed class PngDecoder : IContentSink
+internal sealed class PngDecoder : IImageDecoder
 {
 	protected Hjg.Pngcs.PngReader Reader;
 	private string errorMessage = string.Empty;

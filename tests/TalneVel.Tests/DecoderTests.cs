@@ -6,10 +6,10 @@ using Xunit;
 public class DecoderTests
 {
 	/// <summary>The decoder DecoderFactory picks for the file's extension, with the file read in.</summary>
-	private static IContentSink Decoder(string file, AdContent.ImageFormat expected)
+	private static IImageDecoder Decoder(string file, AdContent.ImageFormat expected)
 	{
 		AdContent.ImageFormat type;
-		IContentSink decoder = DecoderFactory.CreateDecoder(Path.GetExtension(file), out type);
+		IImageDecoder decoder = DecoderFactory.CreateDecoder(Path.GetExtension(file), out type);
 		Assert.Equal(expected, type);
 		Assert.True(decoder.SaveStream(File.OpenRead(Path.Combine(AppContext.BaseDirectory, "ads", file))));
 		return decoder;
@@ -18,7 +18,7 @@ public class DecoderTests
 	[Fact]
 	public void PngDecoderWritesTheImageBottomRowFirst()
 	{
-		IContentSink png = Decoder("banner.png", AdContent.ImageFormat.PNG);
+		IImageDecoder png = Decoder("banner.png", AdContent.ImageFormat.PNG);
 		Texture2D texture = new Texture2D(512, 256);
 		Assert.Equal(-1, png.Save(texture));
 		Assert.Equal(new Color32(0, 0, 255, 255), texture.GetPixel32(0, 0));
@@ -27,7 +27,7 @@ public class DecoderTests
 
 		// A 2 x 1 PNG of 2-bit palette indices 0 and 1; the palette's entries are 8-bit.
 		AdContent.ImageFormat type;
-		IContentSink indexed = DecoderFactory.CreateDecoder(".png", out type);
+		IImageDecoder indexed = DecoderFactory.CreateDecoder(".png", out type);
 		Assert.True(indexed.SaveStream(new MemoryStream(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABAgMAAACJTJcZAAAABlBMVEX/AAAzZpnd+q4LAAAACklEQVR4nGMQAAAAEgARpVbHTgAAAABJRU5ErkJggg=="))));
 		texture = new Texture2D(2, 1);
 		indexed.Save(texture);
@@ -38,7 +38,7 @@ public class DecoderTests
 	[Fact]
 	public void GifDecoderStepsThroughItsFrames()
 	{
-		IContentSink gif = Decoder("frames.gif", AdContent.ImageFormat.GIF);
+		IImageDecoder gif = Decoder("frames.gif", AdContent.ImageFormat.GIF);
 		Assert.True(gif.HasMore);
 		Assert.Equal(180, gif.Width);
 		Texture2D texture = new Texture2D(256, 256);
@@ -53,7 +53,7 @@ public class DecoderTests
 	[Fact]
 	public void TextureDecoderReadsJpg()
 	{
-		IContentSink jpg = Decoder("photo.jpg", AdContent.ImageFormat.JPG);
+		IImageDecoder jpg = Decoder("photo.jpg", AdContent.ImageFormat.JPG);
 		Texture2D texture = new Texture2D(1024, 128);
 		jpg.Save(texture);
 		Color32 orange = texture.GetPixel32(727, 89);

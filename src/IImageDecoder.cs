@@ -2,9 +2,9 @@ using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// A target that stores downloaded content from a stream or a texture.
+/// An image decoder: reads an image from a stream, then writes its frames into a texture.
 /// </summary>
-internal interface IContentSink
+internal interface IImageDecoder
 {
 	int Width { get; }
 	int Height { get; }
