@@ -139,7 +139,7 @@ internal sealed partial class ClickState : AdSpaceStatus
     /// Only visibility content on a banner counts as visible. A send also needs both the hourly and
     /// the session counter to be below their limits.
     /// </summary>
-    internal void TryTrack(bool onlyActions)
+    internal void TryTrack(bool release)
     {
         if (space.CurrentContent != null && space.CurrentContent.GetCategory() == AdSpaceCategory.AD_VISIBILITY)
         {
@@ -157,8 +157,8 @@ internal sealed partial class ClickState : AdSpaceStatus
                     space.ContactRef = space.CreateContact(space.CurrentContent.GetContactCount(), AdSpaceCategory.AD_VISIBILITY);
                     SendContact(space.ContactRef, 1);
                 }
-                // With onlyActions, the content is released even when the limits blocked the send.
-                if (onlyActions)
+                // With release, the content is released even when the limits blocked the send.
+                if (release)
                 {
                     space.ReleaseContent(progress, false);
                 }
