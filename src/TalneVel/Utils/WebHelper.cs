@@ -18,13 +18,13 @@ namespace TalneVel.Utils
             // behaviourAttached is never set here, so every call creates another GameObject.
             if (!behaviourAttached)
             {
-                var _instance = new GameObject("WebGLConnector", typeof(UpdateBehaviour));
-                var connector = _instance.GetComponent<UpdateBehaviour>();
-                connector.SetDelay(_freq);
+                GameObject connectorObject = new GameObject("WebGLConnector", typeof(UpdateBehaviour));
+                UpdateBehaviour connector = connectorObject.GetComponent<UpdateBehaviour>();
+                connector.SetDelay(_giveUpDelay);
             }
         }
 
-        static readonly float _freq = 1;
+        static readonly float _giveUpDelay = 1;
 
         public override byte[] GetMacAddress()
         {
