@@ -459,15 +459,15 @@ internal sealed partial class ClickState : AdSpaceStatus
     {
         if (space.CanOpenLandingPage())
         {
-            string u = space.GetLandingUrl();
+            string url = space.GetLandingUrl();
 
             if (!space.HasDelayed())
             {
                 space.CurrentContent.UpdateContactStats();
                 // The parameters begin with '?', so the landing url is expected to have no query
                 // of its own.
-                u += "?cde=" + System.Math.Round(space.CurrentContent.GetContactDuration(), 2);
-                u += "&ctc=" + space.CurrentContent.GetContactCount();
+                url += "?cde=" + System.Math.Round(space.CurrentContent.GetContactDuration(), 2);
+                url += "&ctc=" + space.CurrentContent.GetContactCount();
                 space.ContactRef = space.CreateContact(space.CurrentContent.GetContactCount(), AdSpaceCategory.AD_CLICKS);
                 // Action content is not counted here, because leads count it in OnLeadResponse.
                 if (space.GetContent().GetCategory() != AdSpaceCategory.AD_ACTIONS)
@@ -489,12 +489,12 @@ internal sealed partial class ClickState : AdSpaceStatus
                 case RuntimePlatform.WindowsWebPlayer:
                 // Backslashes are doubled before quotes are escaped, so the added backslashes are
                 // not doubled. For example, a"b becomes a\"b.
-                string escaped = u == null ? null : u.Replace("\\", "\\\\").Replace("\"", "\\\"");
+                string escaped = url == null ? null : url.Replace("\\", "\\\\").Replace("\"", "\\\"");
                 Application.ExternalEval("document.location=\"" + escaped + "\";");
                 break;
 
                 default:
-                Application.OpenURL(u);
+                Application.OpenURL(url);
                 break;
             }
         }
